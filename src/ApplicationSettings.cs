@@ -21,7 +21,7 @@ namespace SharpAnimator {
         private string _editor;
         private Size _camSize = new Size(640, 480);
         private bool _logGraphs = false;
-        private string _defDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\SharpAnimationProjects";
+        private string _defDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + "SharpAnimationProjects";
         private bool _autoSaveProjects;
         private List<string> _mrus = new List<string>();
 
@@ -79,7 +79,7 @@ namespace SharpAnimator {
 
         private static ApplicationSettings LoadMe() {
             try {
-                string fileName = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\SharpAnimation\\ApplicationSettings.xml";
+                string fileName = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + "SharpAnimation" + Path.DirectorySeparatorChar + "ApplicationSettings.xml";
                 if (File.Exists(fileName)) {
                     using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read)) {
                         XmlReaderSettings readerSettings = new XmlReaderSettings();
@@ -106,7 +106,7 @@ namespace SharpAnimator {
 
         public void SaveMe() {
             try {
-                FileInfo fileInfo = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\SharpAnimation\\ApplicationSettings.xml");
+                FileInfo fileInfo = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + "SharpAnimation" + Path.DirectorySeparatorChar + "ApplicationSettings.xml");
                 // Creates the settings folder if it is missing; it does nothing if the folder
                 // already exists.
                 fileInfo.Directory.Create();

@@ -269,7 +269,7 @@ namespace SharpAnimator
             // pointing at it, so the copy must outlive the Bitmap.
             CopyMemory(newBuffer, pBuffer, pSample.GetSize());
 
-            Bitmap b = new Bitmap(m_videoWidth, m_videoHeight, (int)m_stride, m_bitc == 24 ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : System.Drawing.Imaging.PixelFormat.Format32bppRgb, (IntPtr)(newBuffer.ToInt32() + 40));
+            Bitmap b = new Bitmap(m_videoWidth, m_videoHeight, (int)m_stride, m_bitc == 24 ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : System.Drawing.Imaging.PixelFormat.Format32bppRgb, newBuffer);
             // DIB frames are stored bottom-up. This flip is a vertical flip that puts the first
             // row on top.
             b.RotateFlip(RotateFlipType.Rotate180FlipX); // no idea why this is need - if you call b.save you get the wrong way up image

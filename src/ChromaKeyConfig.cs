@@ -70,7 +70,7 @@ namespace SharpAnimator
                 {
                     // The background project lives in its own folder under the owner's project
                     // directory, named after the video name.
-                    _chromaSubProjectSettings = ProjectSettings.LoadMe(owner.ProjectDirector + "\\ChromaKeyBackground_" + _bgVideoName + "\\" + _bgVideoName + ".axl");
+                    _chromaSubProjectSettings = ProjectSettings.LoadMe(owner.ProjectDirector + System.IO.Path.DirectorySeparatorChar + "ChromaKeyBackground_" + _bgVideoName + System.IO.Path.DirectorySeparatorChar + _bgVideoName + ".axl");
                     _chromaSubProjectSettings.LoadImages();
                 }
                 // The modulo repeats the background project's frames when the main project has
@@ -84,7 +84,7 @@ namespace SharpAnimator
                     // The still picture is loaded once and cached until BgPath, BgVideoName or
                     // ClearImage drops it. BgFullPath must be set first, because only the file
                     // name is stored in BgPath.
-                    _image = new Bitmap(_bgFullPath + "\\" + _bgPath);
+                    _image = new Bitmap(_bgFullPath + System.IO.Path.DirectorySeparatorChar + _bgPath);
                 }
                 return _image;
             }

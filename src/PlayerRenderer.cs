@@ -187,13 +187,13 @@ namespace SharpAnimator
 
             if (render)
             {
-                hr = fileFilter.SetFileName(_projectDirectory + @"\" + _projectSettings.Name + ".avi", null);
+                hr = fileFilter.SetFileName(_projectDirectory + System.IO.Path.DirectorySeparatorChar + _projectSettings.Name + ".avi", null);
             }
             else
             {
                 // Preview still needs a target for the file writer. A separate Dummy name keeps it
                 // from overwriting the rendered AVI.
-                hr = fileFilter.SetFileName(_projectDirectory + @"\" + _projectSettings.Name + "Dummy.avi", null);
+                hr = fileFilter.SetFileName(_projectDirectory + System.IO.Path.DirectorySeparatorChar + _projectSettings.Name + "Dummy.avi", null);
             }
 
             IFileSinkFilter2 ifsk;
@@ -279,7 +279,7 @@ namespace SharpAnimator
 
                 // Picks a source filter for the sound file from its type. The file is looked up in
                 // the projectDirectory argument.
-                hr = m_FilterGraph.AddSourceFilter(projectDirectory + @"\" + _projectSettings.SoundName, "SoundSample", out soundFileSource);
+                hr = m_FilterGraph.AddSourceFilter(projectDirectory + System.IO.Path.DirectorySeparatorChar + _projectSettings.SoundName, "SoundSample", out soundFileSource);
 
                 IPin soundSource = DsFindPin.ByDirection(soundFileSource, PinDirection.Output, 0);
                 

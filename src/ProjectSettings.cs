@@ -239,7 +239,7 @@ namespace SharpAnimator
             {
                 imageName = "Frame " + _frames.Count;
                 counter = _frames.Count;
-                while (File.Exists(_loadedFrom + "\\" + imageName + ".bmp"))
+                while (File.Exists(_loadedFrom + Path.DirectorySeparatorChar + imageName + ".bmp"))
                 {
                     imageName = "Frame " + (++counter);
                 }
@@ -257,9 +257,9 @@ namespace SharpAnimator
                 _frames.Add(fp);
 
             if(fi == null)
-                fp.Bitmap.Save(_loadedFrom + "\\" + fp.Name + ".bmp");
+                fp.Bitmap.Save(_loadedFrom + Path.DirectorySeparatorChar + fp.Name + ".bmp");
 
-            fp.BitmapPath = _loadedFrom + "\\" + fp.Name + ".bmp";
+            fp.BitmapPath = _loadedFrom + Path.DirectorySeparatorChar + fp.Name + ".bmp";
 
             if (ApplicationSettings.Instance.AutoSaveProjects) SaveProject();
 
@@ -297,7 +297,7 @@ namespace SharpAnimator
         {
             foreach (FrameProperties fp in _frames)
             {
-                fp.Bitmap.Save(_loadedFrom + "\\" + fp.Name + ".bmp");
+                fp.Bitmap.Save(_loadedFrom + Path.DirectorySeparatorChar + fp.Name + ".bmp");
             }
         }
 
@@ -341,7 +341,7 @@ namespace SharpAnimator
             int counter = 0;
             foreach (FrameProperties fp in _frames)
             {
-                String imagePath = args.Key + "\\" + fp.Name + ".bmp";
+                String imagePath = args.Key + Path.DirectorySeparatorChar.ToString() + fp.Name + ".bmp";
                 logger.Debug("Loading bitmap from " + imagePath);
                 try
                 {
@@ -452,7 +452,7 @@ namespace SharpAnimator
         {
             XmlSerializer xs = new XmlSerializer(typeof(ProjectSettings));
 
-            using (Stream s = new FileStream(_loadedFrom + "\\" + Name + EXTENSTENSION, FileMode.Create))
+            using (Stream s = new FileStream(_loadedFrom + Path.DirectorySeparatorChar + Name + EXTENSTENSION, FileMode.Create))
             {
                 xs.Serialize(s, this);
             }

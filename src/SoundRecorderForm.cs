@@ -147,9 +147,9 @@ namespace SharpAnimator {
             }
             else if (dubCheckBox.Checked) StartDub();
 
-            // The file path is the capture directory plus the name. For example, C:\Caps and
-            // SoundRecording.wav give C:\Caps\SoundRecording.wav.
-            sr = new SoundRecorder(ApplicationSettings.Instance.SoundName, _captureDirectory + "\\" + soundNameTextBox.Text, this);
+            // The file path is the capture directory plus the name. For example, /home/me/Caps and
+            // SoundRecording.wav give /home/me/Caps/SoundRecording.wav.
+            sr = new SoundRecorder(ApplicationSettings.Instance.SoundName, _captureDirectory + System.IO.Path.DirectorySeparatorChar + soundNameTextBox.Text, this);
             sr.Start();
             startStopButton.Text = "Stop";
         }

@@ -1,0 +1,12 @@
+// SKELETON: replaced by issue 5
+using System;
+using System.Windows.Forms;
+
+namespace SharpAnimator
+{
+    public partial class FilmStripControl : UserControl
+    {
+        public int CurrentSel { get { return -1; } }
+        public ProjectSettings Project { get; set; }
+    }
+}
