@@ -174,6 +174,20 @@ namespace DirectShowLib
     public interface IBaseFilter
     {
         [PreserveSig] int GetClassID(out Guid pClassID);
+        [PreserveSig] int QueryFilterInfo(out FilterInfo pInfo);
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct FilterInfo
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string achName;
+        [MarshalAs(UnmanagedType.Interface)] public IFilterGraph2 pGraph;
+    }
+
+    [ComImport, Guid("ce35e5a5-5424-4822-b715-d93f81e5b590"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IEnumFilters
+    {
+        [PreserveSig] int Next([In] int cFilters, [Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] IBaseFilter[] ppFilter, [In] IntPtr pcFetched);
     }
 
     [ComImport, Guid("a7acb4ef-b2fb-48aa-9f39-0f2021fa2a5f"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
@@ -194,6 +208,7 @@ namespace DirectShowLib
         [PreserveSig] int Disconnect([In] IPin ppin);
         [PreserveSig] int RenderFile([In, MarshalAs(UnmanagedType.LPWStr)] string lpcwstrFile, [In, MarshalAs(UnmanagedType.LPWStr)] string lpcwstrPlayList);
         [PreserveSig] int AddSourceFilter([In, MarshalAs(UnmanagedType.LPWStr)] string lpcwstrFileName, [In, MarshalAs(UnmanagedType.LPWStr)] string lpcwstrFilterName, out IBaseFilter ppFilter);
+        [PreserveSig] int EnumFilters(out IEnumFilters ppEnum);
     }
 
     [ComImport, Guid("ccb0cda8-d547-485d-91dd-179b029c3746"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
