@@ -7,6 +7,7 @@ namespace SharpAnimator
     public partial class FilmStripControl : UserControl
     {
         public int CurrentSel { get { return -1; } }
+        public System.Collections.Generic.List<int> Selections = new System.Collections.Generic.List<int>();
         public ProjectSettings Project { get; set; }
     }
 }
