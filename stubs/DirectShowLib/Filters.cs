@@ -1,0 +1,202 @@
+// Stand-ins for DirectShow's filters that the program uses: smart tee, video renderers (drawing
+// into the owner window), sound and null renderers (dropping samples), sample grabber, the push
+// source behind SourceFilter.dll, and the sound file source.
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace DirectShowLib
+{
+    public class SmartTee : StandInFilter
+    {
+        public SmartTee() : base("Input", "Capture", "Preview")
+        {
+        }
+
+        internal override void Receive(Pin pin, Sample s)
+        {
+            Pins[1].Deliver(s);
+            Pins[2].Deliver(s);
+        }
+    }
+
+    /// <summary>Draws each frame into the graph's owner window at the set position.</summary>
+    public class VideoMixingRenderer9 : StandInFilter
+    {
+        private Bitmap _pending;
+
+        public VideoMixingRenderer9() : base("Input0")
+        {
+        }
+
+        internal override unsafe void Receive(Pin pin, Sample s)
+        {
+            BitmapInfoHeader h = pin.Type.Video.BmiHeader;
+            Graph g = Graph;
+            Control c = g == null || !g.Visible ? null : Control.FromHandle(g.Owner);
+            if (c == null)
+            {
+                return;
+            }
+            var b = new Bitmap(h.Width, h.Height, h.BitCount == 24 ? PixelFormat.Format24bppRgb : PixelFormat.Format32bppRgb);
+            BitmapData d = b.LockBits(new Rectangle(0, 0, h.Width, h.Height), ImageLockMode.WriteOnly, b.PixelFormat);
+            int stride = h.Width * h.BitCount / 8 + 3 & ~3;
+            s.GetPointer(out IntPtr p);
+            for (int y = 0; y < h.Height; y++)
+            {
+                Buffer.MemoryCopy((byte*)p + (h.Height - 1 - y) * stride, (byte*)d.Scan0 + y * d.Stride, d.Stride, stride);
+            }
+            b.UnlockBits(d);
+            lock (this)
+            {
+                bool posted = _pending != null;
+                _pending?.Dispose();
+                _pending = b;
+                if (!posted)
+                {
+                    c.BeginInvoke((MethodInvoker)(() => Draw(c, g.Position)));
+                }
+            }
+        }
+
+        private void Draw(Control c, Rectangle r)
+        {
+            Bitmap b;
+            lock (this)
+            {
+                b = _pending;
+                _pending = null;
+            }
+            using (Graphics gr = c.CreateGraphics())
+            {
+                gr.DrawImage(b, r);
+            }
+            b.Dispose();
+        }
+    }
+
+    public class VideoMixingRenderer : VideoMixingRenderer9
+    {
+    }
+
+    [Guid("79376820-07D0-11cf-A24D-0020AFD79767")]
+    public class DSoundRender : StandInFilter
+    {
+        public DSoundRender() : base("Input")
+        {
+        }
+
+        internal override void Receive(Pin pin, Sample s)
+        {
+        }
+    }
+
+    [Guid("C1F400A4-3F08-11d3-9F0B-006008039E37")]
+    public class NullRenderer : DSoundRender
+    {
+    }
+
+    public class SampleGrabber : StandInFilter, ISampleGrabber
+    {
+        private bool _buffer;
+        private byte[] _last;
+        private ISampleGrabberCB _callback;
+
+        public SampleGrabber() : base("Input", "Output")
+        {
+        }
+
+        public int SetBufferSamples(bool BufferThem)
+        {
+            _buffer = BufferThem;
+            return 0;
+        }
+
+        // The grabber passes on what its source gives; the callers ask for what the sources make.
+        public int SetMediaType(AMMediaType pType) => 0;
+
+        public int GetConnectedMediaType(AMMediaType pType)
+        {
+            Fmt f = Pins[0].Type;
+            if (f == null)
+            {
+                return HR.NotConnected;
+            }
+            f.To(pType);
+            return 0;
+        }
+
+        public int GetCurrentBuffer(ref int pBufferSize, IntPtr pBuffer)
+        {
+            lock (this)
+            {
+                if (_last == null)
+                {
+                    return HR.WrongState;
+                }
+                if (pBuffer != IntPtr.Zero)
+                {
+                    Marshal.Copy(_last, 0, pBuffer, Math.Min(pBufferSize, _last.Length));
+                }
+                pBufferSize = _last.Length;
+            }
+            return 0;
+        }
+
+        public int SetCallback(ISampleGrabberCB pCallback, int WhichMethodToCallback)
+        {
+            _callback = pCallback;
+            return 0;
+        }
+
+        internal override void Receive(Pin pin, Sample s)
+        {
+            if (_buffer)
+            {
+                var copy = new byte[s.GetActualDataLength()];
+                s.GetPointer(out IntPtr p);
+                Marshal.Copy(p, copy, 0, copy.Length);
+                lock (this)
+                {
+                    _last = copy;
+                }
+            }
+            if (_callback != null)
+            {
+                s.GetTime(out long start, out long end);
+                _callback.SampleCB(start / 1e7, (IMediaSample)Com.Rcw(s));
+            }
+            base.Receive(pin, s);
+        }
+    }
+
+    /// <summary>SourceFilter.dll's push source: the callback fills each sample; non-zero ends the stream.</summary>
+    internal class PushSource : Source
+    {
+        internal IGenericSampleCB Callback;
+
+        internal override Sample Next()
+        {
+            Sample s = NewSample(Format.SampleSize);
+            return Callback.SampleCallback(s) == 0 ? s : null;
+        }
+    }
+
+    /// <summary>A sound file's source. It sends no samples: sound is neither played nor written.</summary>
+    internal class SoundSource : StandInFilter
+    {
+        internal SoundSource() : base("Output")
+        {
+        }
+    }
+
+    /// <summary>The compressor device's filter: passes frames on unchanged.</summary>
+    internal class PassThrough : StandInFilter
+    {
+        internal PassThrough() : base("Input", "Output")
+        {
+        }
+    }
+}
