@@ -125,8 +125,13 @@ namespace DirectShowLib
             return Peer == null ? HR.NotConnected : 0;
         }
 
+        // Both ends forget the link, as the program's disconnect code expects.
         public int Disconnect()
         {
+            if (Peer != null)
+            {
+                Peer.Peer = null;
+            }
             Peer = null;
             return 0;
         }
@@ -259,11 +264,7 @@ namespace DirectShowLib
             {
                 _filters.Remove(_filters.First(p => p.Value == f).Key);
             }
-            foreach (Pin p in f.Pins.Where(p => p.Peer != null))
-            {
-                p.Peer.Peer = null;
-                p.Peer = null;
-            }
+            f.Pins.ForEach(p => p.Disconnect());
             f.Graph = null;
             return 0;
         }
