@@ -48,7 +48,7 @@ namespace DirectShowLib
         [PreserveSig] int SetBitmapCB([MarshalAs(UnmanagedType.IUnknown)] object pfn);
     }
 
-    internal class CaptureBuilder : ICaptureGraphBuilder2, IStandIn
+    internal class CaptureBuilder : ICaptureGraphBuilder2
     {
         public int SetFiltergraph(IFilterGraph2 pfg) => 0;
     }

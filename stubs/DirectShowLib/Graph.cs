@@ -56,7 +56,7 @@ namespace DirectShowLib
         }
     }
 
-    internal class Sample : IMediaSample, IStandIn
+    internal class Sample : IMediaSample
     {
         private readonly IntPtr _buffer;
         private readonly int _size;
@@ -223,7 +223,7 @@ namespace DirectShowLib
         }
     }
 
-    internal class Graph : IFilterGraph2, IMediaControl, IMediaEvent, IMediaEventSink, IMediaFilter, IVideoFrameStep, IVideoWindow, IStandIn
+    internal class Graph : IFilterGraph2, IMediaControl, IMediaEvent, IMediaEventSink, IMediaFilter, IVideoFrameStep, IVideoWindow
     {
         private readonly Dictionary<string, StandInFilter> _filters = new Dictionary<string, StandInFilter>();
         private readonly BlockingCollection<Tuple<EventCode, IntPtr, IntPtr>> _events = new BlockingCollection<Tuple<EventCode, IntPtr, IntPtr>>();
