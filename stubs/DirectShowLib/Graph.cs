@@ -180,6 +180,12 @@ namespace DirectShowLib
             return 0;
         }
 
+        public int QueryFilterInfo(out FilterInfo pInfo)
+        {
+            pInfo = new FilterInfo { achName = Graph?.NameOf(this), pGraph = Graph };
+            return 0;
+        }
+
         internal Pin Out => Pins.FirstOrDefault(p => p.Dir == PinDirection.Output);
 
         internal virtual Fmt OutType => Pins.FirstOrDefault(p => p.Dir == PinDirection.Input)?.Type;
@@ -223,6 +229,32 @@ namespace DirectShowLib
         }
     }
 
+    /// <summary>The graph's filters as they were when the list was asked for.</summary>
+    internal class FilterList : IEnumFilters
+    {
+        private readonly StandInFilter[] _filters;
+        private int _next;
+
+        internal FilterList(StandInFilter[] filters)
+        {
+            _filters = filters;
+        }
+
+        public int Next(int cFilters, IBaseFilter[] ppFilter, IntPtr pcFetched)
+        {
+            int n = 0;
+            for (; n < cFilters && _next < _filters.Length; n++)
+            {
+                ppFilter[n] = _filters[_next++];
+            }
+            if (pcFetched != IntPtr.Zero)
+            {
+                Marshal.WriteInt32(pcFetched, n);
+            }
+            return n == cFilters ? 0 : 1;
+        }
+    }
+
     internal class Graph : IFilterGraph2, IMediaControl, IMediaEvent, IMediaEventSink, IMediaFilter, IVideoFrameStep, IVideoWindow
     {
         private readonly Dictionary<string, StandInFilter> _filters = new Dictionary<string, StandInFilter>();
@@ -244,6 +276,20 @@ namespace DirectShowLib
                     return _filters.Values.ToArray();
                 }
             }
+        }
+
+        internal string NameOf(StandInFilter f)
+        {
+            lock (_filters)
+            {
+                return _filters.FirstOrDefault(p => p.Value == f).Key;
+            }
+        }
+
+        public int EnumFilters(out IEnumFilters ppEnum)
+        {
+            ppEnum = new FilterList(Filters);
+            return 0;
         }
 
         public int AddFilter(IBaseFilter pFilter, string pName)
