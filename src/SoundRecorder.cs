@@ -72,16 +72,14 @@ namespace SharpAnimator
         }
 
         /// <summary>
-        /// Stops the graph, then puts the data's length in the header and closes the file.
+        /// Stops the graph, which ends the callbacks, then puts the data's length in the header and
+        /// closes the file.
         /// </summary>
         public void Dispose()
         {
             ((IMediaControl)_graph).Stop();
-            lock (_writer)
-            {
-                WriteHeader((int)_writer.BaseStream.Length - 44);
-                _writer.Close();
-            }
+            WriteHeader((int)_writer.BaseStream.Length - 44);
+            _writer.Close();
             Marshal.ReleaseComObject(_graph);
         }
 
@@ -122,10 +120,7 @@ namespace SharpAnimator
                 int level = _format.wBitsPerSample == 8 ? (data[i] - 128) << 8 : BitConverter.ToInt16(data, i);
                 peak = Math.Max(peak, Math.Abs(level));
             }
-            lock (_writer)
-            {
-                _writer.Write(data);
-            }
+            _writer.Write(data);
             PostMessage(_hWnd, WM_GRAPHNOTIFY, (IntPtr)peak, (IntPtr)_chunks++);
             return 0;
         }
