@@ -98,16 +98,17 @@ namespace SharpAnimator.Tests
             var main = new Form1();
             main.Show();
             Assert.True(main.NewProject(new ProjectSettings { Name = "p", FrameSize = new Size(64, 48), FPS = 25, SoundName = "old.wav" }));
+            ProjectSettings project = main.Project;
             _form.Owner = main;
-            _form.ProjectSettings = main.Project;
-            _form.CaptureDirectory = main.Project.ProjectDirector;
+            _form.ProjectSettings = project;
+            _form.CaptureDirectory = project.ProjectDirector;
             Find<CheckBox>("Auto Dubb").Checked = true;
 
             Record(200);
             main.Close();
 
-            Assert.Equal("SoundRecording.wav", main.Project.SoundName);
-            Assert.True(File.Exists(Path.Combine(main.Project.ProjectDirector, "SoundRecording.wav")));
+            Assert.Equal("SoundRecording.wav", project.SoundName);
+            Assert.True(File.Exists(Path.Combine(project.ProjectDirector, "SoundRecording.wav")));
         }
 
         [Theory]
