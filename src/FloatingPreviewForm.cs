@@ -32,6 +32,10 @@ namespace SharpAnimator
 
         private void FloatingPreviewForm_SizeChanged(object sender, EventArgs e)
         {
+            // Under Mono the form is scaled to its font inside InitializeComponent, before the
+            // constructor has set _pb.
+            if (_pb == null)
+                return;
             Rectangle r = _pb.ClientRectangle;
 
             _ivw.SetWindowPosition(0, 0, r.Right, r.Bottom);

@@ -76,9 +76,42 @@ namespace SharpAnimator.Tests
             return text;
         }
 
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
         private void Click(string item)
         {
-            ((ToolStripItem)typeof(Form1).GetField(item, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form)).PerformClick();
+            Field<ToolStripItem>(_form, item).PerformClick();
+        }
+
+        /// <summary>
+        /// Clicks a player item and waits until the player reports it has ended.
+        /// </summary>
+        private void ClickAndWait(string item, string ending = "Stopped: Complete")
+        {
+            ToolStripStatusLabel status = Field<ToolStripStatusLabel>(_form, "toolStripStatusLabel1");
+            status.Text = "";
+            Click(item);
+            WaitFor(() => status.Text == ending);
+        }
+
+        private int ShownFrame
+        {
+            get { return Field<ImageHandler>(Field<PlayerRenderer>(_form, "_player"), "m_ImageHandler").FrameNumber; }
+        }
+
+        private static Color Centre(Image i)
+        {
+            return ((Bitmap)i).GetPixel(i.Width / 2, i.Height / 2);
+        }
+
+        private ProjectSettings ProjectOf(params Color[] colours)
+        {
+            ProjectSettings project = NewProject("Film");
+            _form.ImportPictures(colours.Select(c => MakeBitmap(Path.Combine(_dir, "in"), c.Name + ".bmp", c)).ToArray());
+            return project;
         }
 
         private static void WaitFor(Func<bool> done)
@@ -111,7 +144,10 @@ namespace SharpAnimator.Tests
         {
             ProjectSettings project = NewProject("Walk");
             Snap();
-            Snap();
+            Click("floatingPreviewToolStripMenuItem");
+            FloatingPreviewForm floating = _form.Controls.OfType<FloatingPreviewForm>().Single();
+            Message m = new Message();
+            typeof(FloatingPreviewForm).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(floating, new object[] { m, Keys.F8 });
             Click("saveToolStripMenuItem");
             string axl = Path.Combine(_dir, "Walk", "Walk.axl");
             Assert.True(File.Exists(Path.Combine(_dir, "Walk", "Frame 1.bmp")));
@@ -141,6 +177,91 @@ namespace SharpAnimator.Tests
             ApplicationSettings.Instance.AddMRU(gone);
             AnswerMessageBox(() => _form.OpenProject(gone));
             Assert.DoesNotContain(gone, ApplicationSettings.Instance.MRUs);
+        }
+    
+        [Fact]
+        public void EditMenuActsOnTheStripSelection()
+        {
+            ProjectSettings project = ProjectOf(Color.Red, Color.Lime, Color.Blue);
+            FilmStripControl strip = Field<FilmStripControl>(_form, "filmStripControl1");
+            strip.SelectFrame(0, false);
+            strip.SelectFrame(1, true);
+            Click("reverseToolStripMenuItem");
+            Assert.Equal(new[] { "Lime", "Red", "Blue" }, project.ListFrames.Select(f => f.Name));
+
+            strip.SelectFrame(0, false);
+            Click("copyToolStripMenuItem");
+            strip.SelectFrame(2, false);
+            Click("pasteToolStripMenuItem");
+            Assert.Equal(Color.Lime.ToArgb(), Centre(project.GetImage(2)).ToArgb());
+
+            strip.SelectFrame(0, false);
+            strip.SelectFrame(1, true);
+            Click("deleteToolStripMenuItem");
+            Click("cleanUpToolStripMenuItem");
+            Assert.Equal(new[] { "Frame 3", "Blue" }, project.ListFrames.Select(f => f.Name));
+            Assert.Equal(new[] { "Blue.bmp", "Frame 3.bmp" }, Directory.GetFiles(project.ProjectDirector, "*.bmp").Select(Path.GetFileName).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void PlayStepLoopAndStop()
+        {
+            ProjectOf(Color.Red, Color.Blue);
+            ClickAndWait("playToolStripMenuItem1");
+            Assert.Equal(1, ShownFrame);
+
+            ClickAndWait("stepForwardToolStripMenuItem");
+            ClickAndWait("stepForwardToolStripMenuItem");
+            Assert.Equal(1, ShownFrame);
+            ClickAndWait("stepBackToolStripMenuItem");
+            Assert.Equal(0, ShownFrame);
+
+            Click("loopToolStripMenuItem");
+            Click("playToolStripMenuItem1");
+            Thread.Sleep(300);
+            ClickAndWait("stopToolStripMenuItem", "Stopped: UserAbort");
+        }
+
+        [Fact]
+        public void RenderedAviImportsBackAndKeysAsBackgroundVideo()
+        {
+            ProjectSettings project = ProjectOf(Color.Red, Color.Blue);
+            project.ListFrames[1].Length = 2;
+            using (new SoundRecorder(null, Path.Combine(project.ProjectDirector, "sound.wav"), _form))
+            {
+            }
+            project.SoundName = "sound.wav";
+            ClickAndWait("renderAviToolStripMenuItem");
+            string avi = Path.Combine(project.ProjectDirector, "Film.avi");
+
+            _form.ImportAvi(avi);
+            Assert.Equal(new[] { Color.Red, Color.Blue, Color.Blue }.Select(c => c.ToArgb()), project.ListFrames.Skip(2).Select(f => Centre(f.Bitmap).ToArgb()));
+
+            _form.SetChromaBackgroundVideo(avi);
+            Assert.True(File.Exists(Path.Combine(project.ProjectDirector, "ChromaKeyBackground_Film", "Film.axl")));
+            Assert.Equal(Color.Blue.ToArgb(), Centre(project.ChromaParameters.GetImage(project, 4)).ToArgb());
+        }
+
+        [Fact]
+        public void ChromaPictureIsCopiedIntoTheProject()
+        {
+            ProjectSettings project = ProjectOf(Color.Red);
+            _form.SetChromaBackgroundPicture(MakeBitmap(Path.Combine(_dir, "bg"), "back.bmp", Color.Lime));
+            Assert.True(File.Exists(Path.Combine(project.ProjectDirector, "back.bmp")));
+            Assert.Equal(Color.Lime.ToArgb(), Centre(project.ChromaParameters.GetImage(project, 0)).ToArgb());
+        }
+
+        [Fact]
+        public void GifHoldsEveryFrameOfTheTimeline()
+        {
+            ProjectSettings project = ProjectOf(Color.Red, Color.Blue);
+            project.ListFrames[0].Length = 3;
+            string gif = Path.Combine(_dir, "film.gif");
+            _form.CreateGif(gif);
+            using (Image i = Image.FromFile(gif))
+            {
+                Assert.Equal(4, i.GetFrameCount(System.Drawing.Imaging.FrameDimension.Time));
+            }
         }
     }
 }

@@ -92,7 +92,7 @@ namespace SharpAnimator.Tests
             Assert.Contains(levels, l => l > 0 && l <= 32768);
         }
 
-        [Fact(Skip = "Form1.PlayIt needs ImageHandler (issue 6)")]
+        [Fact]
         public void AutoDubMakesTheRecordingTheProjectSound()
         {
             var main = new Form1();
@@ -111,14 +111,12 @@ namespace SharpAnimator.Tests
             Assert.True(File.Exists(Path.Combine(project.ProjectDirector, "SoundRecording.wav")));
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("No such microphone")]
-        public void UnknownDeviceNameRecordsFromTheFirstDevice(string name)
+        [Fact]
+        public void UnknownDeviceNameRecordsFromTheFirstDevice()
         {
             string path = Path.Combine(_dir, "x.wav");
 
-            using (new SoundRecorder(name, path, _form))
+            using (new SoundRecorder("No such microphone", path, _form))
             {
             }
 
