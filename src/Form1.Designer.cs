@@ -104,6 +104,7 @@ namespace SharpAnimator
             this.exitToolStripMenuItem});
             this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
             this.fileToolStripMenuItem.Text = "&File";
+            this.fileToolStripMenuItem.DropDownOpening += new System.EventHandler(this.fileToolStripMenuItem_DropDownOpening);
             this.newToolStripMenuItem.Name = "newToolStripMenuItem";
             this.newToolStripMenuItem.Text = "&New Project...";
             this.newToolStripMenuItem.Click += new System.EventHandler(this.newToolStripMenuItem_Click);
@@ -115,7 +116,6 @@ namespace SharpAnimator
             this.saveToolStripMenuItem.Click += new System.EventHandler(this.saveToolStripMenuItem_Click);
             this.recentToolStripMenuItem.Name = "recentToolStripMenuItem";
             this.recentToolStripMenuItem.Text = "&Recent Projects";
-            this.recentToolStripMenuItem.DropDownOpening += new System.EventHandler(this.recentToolStripMenuItem_DropDownOpening);
             this.importPicturesToolStripMenuItem.Name = "importPicturesToolStripMenuItem";
             this.importPicturesToolStripMenuItem.Text = "Import &Pictures...";
             this.importPicturesToolStripMenuItem.Click += new System.EventHandler(this.importPicturesToolStripMenuItem_Click);

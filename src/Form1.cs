@@ -122,7 +122,7 @@ namespace SharpAnimator
             _project.SaveProject();
         }
 
-        private void recentToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
+        private void fileToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
         {
             recentToolStripMenuItem.DropDownItems.Clear();
             string[] mrus = ApplicationSettings.Instance.MRUs;

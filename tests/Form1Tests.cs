@@ -144,6 +144,7 @@ namespace SharpAnimator.Tests
         {
             ProjectSettings project = NewProject("Walk");
             Snap();
+            Assert.Equal(255, ((Bitmap)project.ListFrames[0].Bitmap).GetPixel(0, 0).A);
             Click("floatingPreviewToolStripMenuItem");
             FloatingPreviewForm floating = _form.Controls.OfType<FloatingPreviewForm>().Single();
             Message m = new Message();

@@ -79,7 +79,7 @@ namespace DirectShowLib
             {
                 for (int x = 0; x < h.Width; x++)
                 {
-                    px[y * h.Width + x] = Math.Abs(x - moving) < 4 ? 0xffffff : Bars[x * 8 / h.Width];
+                    px[y * h.Width + x] = unchecked((int)0xff000000) | (Math.Abs(x - moving) < 4 ? 0xffffff : Bars[x * 8 / h.Width]);
                 }
             }
             long t = Format.Video.AvgTimePerFrame;
