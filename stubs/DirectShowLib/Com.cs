@@ -1,6 +1,5 @@
 // Stand-in for DirectShow's COM plumbing: Mono has no COM runtime, so this file makes the objects
 // the program releases with Marshal.ReleaseComObject reach it as real COM wrappers (RCWs).
-// See /work/shared/STANDIN.md for the measured facts this rests on.
 using System;
 using System.Collections;
 using System.Reflection;
