@@ -30,11 +30,6 @@ namespace SharpAnimator
             SetProject(null);
         }
 
-        internal ProjectSettings Project
-        {
-            get { return _project; }
-        }
-
         private void Form1_Load(object sender, EventArgs e)
         {
             StartCamera();

@@ -30,7 +30,7 @@ namespace SharpAnimator.Tests
         private ProjectSettings NewProject(string name)
         {
             Assert.True(_form.NewProject(new ProjectSettings { Name = name, FrameSize = new Size(64, 48), FPS = 25 }));
-            return _form.Project;
+            return Field<ProjectSettings>(_form, "_project");
         }
 
         /// <summary>
@@ -155,8 +155,8 @@ namespace SharpAnimator.Tests
 
             _form.OpenProject(axl);
 
-            Assert.NotSame(project, _form.Project);
-            Assert.Equal(new[] { "Frame 0", "Frame 1" }, _form.Project.ListFrames.Select(f => f.Name));
+            Assert.NotSame(project, Field<ProjectSettings>(_form, "_project"));
+            Assert.Equal(new[] { "Frame 0", "Frame 1" }, Field<ProjectSettings>(_form, "_project").ListFrames.Select(f => f.Name));
             Assert.Equal(new[] { axl }, ApplicationSettings.Instance.MRUs);
         }
 
@@ -172,7 +172,7 @@ namespace SharpAnimator.Tests
             Assert.True(File.Exists(Path.Combine(_dir, "Pics", "red.bmp")));
 
             Assert.Contains("already", AnswerMessageBox(() => _form.ImportPictures(new[] { outside })));
-            Assert.Equal(new[] { "red", "blue" }, _form.Project.ListFrames.Select(f => f.Name));
+            Assert.Equal(new[] { "red", "blue" }, Field<ProjectSettings>(_form, "_project").ListFrames.Select(f => f.Name));
 
             string gone = Path.Combine(_dir, "gone.axl");
             ApplicationSettings.Instance.AddMRU(gone);

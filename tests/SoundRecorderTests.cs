@@ -98,7 +98,7 @@ namespace SharpAnimator.Tests
             var main = new Form1();
             main.Show();
             Assert.True(main.NewProject(new ProjectSettings { Name = "p", FrameSize = new Size(64, 48), FPS = 25, SoundName = "old.wav" }));
-            ProjectSettings project = main.Project;
+            ProjectSettings project = (ProjectSettings)typeof(Form1).GetField("_project", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
             _form.Owner = main;
             _form.ProjectSettings = project;
             _form.CaptureDirectory = project.ProjectDirector;
