@@ -262,6 +262,7 @@ namespace SharpAnimator.Tests
             using (Image i = Image.FromFile(gif))
             {
                 Assert.Equal(4, i.GetFrameCount(System.Drawing.Imaging.FrameDimension.Time));
+                Assert.Equal(new byte[] { 4, 0, 0, 0 }, i.GetPropertyItem(0x5100).Value.Take(4));
             }
         }
     }

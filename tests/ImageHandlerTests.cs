@@ -139,25 +139,6 @@ namespace SharpAnimator.Tests
         }
 
         [Fact]
-        public void GifThroughLoaderProgress()
-        {
-            var ps = Project();
-            var ih = new ImageHandler(W, H, 10);
-            string gif = Path.Combine(ps.ProjectDirector, "a.gif");
-            using (var lp = new LoaderProgress(ps.FullFrameCount, (s, e) => ih.CreateGif((KeyValuePair<object, BackgroundWorker>)e.Argument, ps), gif))
-            {
-                lp.ShowDialog();
-                Assert.Equal(3, lp.Controls.OfType<ProgressBar>().Single().Value);
-                Assert.Equal(W, lp.Controls.OfType<PictureBox>().Single().Image.Width);
-            }
-            using (var img = Image.FromFile(gif))
-            {
-                Assert.Equal(4, img.GetFrameCount(FrameDimension.Time));
-                Assert.Equal(new byte[] { 10, 0, 0, 0 }, img.GetPropertyItem(0x5100).Value.Take(4));
-            }
-        }
-
-        [Fact]
         public void LoadImagesShowsProgressAndLoads()
         {
             var ps = Project();
