@@ -226,10 +226,12 @@ namespace SharpAnimator
 
         /// <summary>
         /// Pictures outside the project folder are copied into it. A picture the project already
-        /// holds is turned away.
+        /// holds is turned away. The others go one after another from the selected frame, or to
+        /// the end when none is selected.
         /// </summary>
         internal void ImportPictures(string[] paths)
         {
+            int currentSel = filmStripControl1.CurrentSel;
             foreach (string path in paths)
             {
                 FileInfo fi = new FileInfo(path);
@@ -246,7 +248,7 @@ namespace SharpAnimator
                 {
                     b = new Bitmap(bmIn);
                 }
-                _project.AddImage(filmStripControl1.CurrentSel, b, target);
+                _project.AddImage(currentSel == -1 ? currentSel : currentSel++, b, target);
             }
         }
 

@@ -171,8 +171,9 @@ namespace SharpAnimator.Tests
             _form.ImportPictures(new[] { outside, MakeBitmap(Path.Combine(_dir, "outside"), "blue.bmp", Color.Blue) });
             Assert.True(File.Exists(Path.Combine(_dir, "Pics", "red.bmp")));
 
-            Assert.Contains("already", AnswerMessageBox(() => _form.ImportPictures(new[] { outside })));
-            Assert.Equal(new[] { "red", "blue" }, Field<ProjectSettings>(_form, "_project").ListFrames.Select(f => f.Name));
+            Field<FilmStripControl>(_form, "filmStripControl1").SelectFrame(1, false);
+            Assert.Contains("already", AnswerMessageBox(() => _form.ImportPictures(new[] { outside, MakeBitmap(Path.Combine(_dir, "outside"), "lime.bmp", Color.Lime), MakeBitmap(Path.Combine(_dir, "outside"), "yellow.bmp", Color.Yellow) })));
+            Assert.Equal(new[] { "red", "lime", "yellow", "blue" }, Field<ProjectSettings>(_form, "_project").ListFrames.Select(f => f.Name));
 
             string gone = Path.Combine(_dir, "gone.axl");
             ApplicationSettings.Instance.AddMRU(gone);
