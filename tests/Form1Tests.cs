@@ -139,6 +139,43 @@ namespace SharpAnimator.Tests
             return path;
         }
 
+        /// <summary>
+        /// An uncompressed 24-bit AVI of 5 x 3 frames, rows bottom-up and padded to 4 bytes, as
+        /// most tools write: frame f is colours[f] with a white pixel at (f, 1).
+        /// </summary>
+        private string WriteAvi24(params Color[] colours)
+        {
+            string path = Path.Combine(_dir, "24.avi");
+            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+            {
+                Action<string, int[]> chunk = (ids, ints) => { w.Write(ids.ToCharArray()); Array.ForEach(ints, w.Write); };
+                chunk("RIFF", new[] { 0 });
+                chunk("AVI LIST", new[] { 192 });
+                chunk("hdrlavih", new[] { 56, 100000, 0, 0, 0x10, colours.Length, 0, 1, 48, 5, 3, 0, 0, 0, 0, 0x5453494c, 116 });
+                chunk("strlstrh", new[] { 56 });
+                chunk("vidsDIB ", new[] { 0, 0, 0, 1, 10, 0, colours.Length, 48, -1, 0, 0, 3 << 16 | 5 });
+                chunk("strf", new[] { 40, 40, 5, 3, 1 | 24 << 16, 0, 48, 0, 0, 0, 0 });
+                chunk("LIST", new[] { 4 + colours.Length * 56 });
+                w.Write("movi".ToCharArray());
+                for (int f = 0; f < colours.Length; f++)
+                {
+                    chunk("00db", new[] { 48 });
+                    for (int y = 2; y >= 0; y--)
+                    {
+                        for (int x = 0; x < 5; x++)
+                        {
+                            Color c = x == f && y == 1 ? Color.White : colours[f];
+                            w.Write(new[] { c.B, c.G, c.R });
+                        }
+                        w.Write((byte)0);
+                    }
+                }
+                w.Seek(4, SeekOrigin.Begin);
+                w.Write((int)w.BaseStream.Length - 8);
+            }
+            return path;
+        }
+
         [Fact]
         public void NewSnapSaveAndOpenKeepTheFramesAndRecentList()
         {
@@ -242,6 +279,20 @@ namespace SharpAnimator.Tests
             _form.SetChromaBackgroundVideo(avi);
             Assert.True(File.Exists(Path.Combine(project.ProjectDirector, "ChromaKeyBackground_Film", "Film.axl")));
             Assert.Equal(Color.Blue.ToArgb(), Centre(project.ChromaParameters.GetImage(project, 4)).ToArgb());
+        }
+
+        [Fact]
+        public void TwentyFourBitAviImportsWithItsPixels()
+        {
+            ProjectSettings project = ProjectOf(Color.Red);
+            _form.ImportAvi(WriteAvi24(Color.Lime, Color.Blue));
+            for (int f = 0; f < 2; f++)
+            {
+                Bitmap b = (Bitmap)project.ListFrames[1 + f].Bitmap;
+                Assert.Equal(new[] { Color.Lime, Color.Blue }[f].ToArgb(), b.GetPixel(4, 2).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), b.GetPixel(f, 1).ToArgb());
+                Assert.NotEqual(Color.White.ToArgb(), b.GetPixel(1 - f, 1).ToArgb());
+            }
         }
 
         [Fact]

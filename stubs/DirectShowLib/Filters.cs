@@ -103,6 +103,7 @@ namespace DirectShowLib
         private bool _buffer;
         private byte[] _last;
         private ISampleGrabberCB _callback;
+        private Guid _subType;
 
         public SampleGrabber() : base("Input", "Output")
         {
@@ -114,12 +115,28 @@ namespace DirectShowLib
             return 0;
         }
 
-        // The grabber passes on what its source gives; the callers ask for what the sources make.
-        public int SetMediaType(AMMediaType pType) => 0;
+        // The grabber passes on what its source gives, but for RGB32 asked of a 24-bit source,
+        // which it converts as DirectShow's colour converter would.
+        public int SetMediaType(AMMediaType pType)
+        {
+            _subType = pType.subType;
+            return 0;
+        }
+
+        private bool Converts => _subType == MediaSubType.RGB32 && Pins[0].Type?.Sub == MediaSubType.RGB24;
+
+        internal override Fmt OutType
+        {
+            get
+            {
+                Fmt f = Pins[0].Type;
+                return Converts ? Fmt.Rgb(f.Video.BmiHeader.Width, f.Video.BmiHeader.Height, 32, f.Video.AvgTimePerFrame) : f;
+            }
+        }
 
         public int GetConnectedMediaType(AMMediaType pType)
         {
-            Fmt f = Pins[0].Type;
+            Fmt f = OutType;
             if (f == null)
             {
                 return HR.NotConnected;
@@ -153,6 +170,10 @@ namespace DirectShowLib
 
         internal override void Receive(Pin pin, Sample s)
         {
+            if (Converts)
+            {
+                s = ToRgb32(pin.Type.Video.BmiHeader, s);
+            }
             if (_buffer)
             {
                 var copy = new byte[s.GetActualDataLength()];
@@ -169,6 +190,25 @@ namespace DirectShowLib
                 _callback.SampleCB(start / 1e7, (IMediaSample)Com.Rcw(s));
             }
             base.Receive(pin, s);
+        }
+
+        /// <summary>Opaque 32-bit pixels of a 24-bit frame; rows stay bottom-up.</summary>
+        private unsafe Sample ToRgb32(BitmapInfoHeader h, Sample s)
+        {
+            Sample c = NewSample(h.Width * 4 * h.Height);
+            s.GetPointer(out IntPtr from);
+            c.GetPointer(out IntPtr to);
+            for (int y = 0; y < h.Height; y++)
+            {
+                byte* f = (byte*)from + y * (h.Width * 3 + 3 & ~3);
+                for (int x = 0; x < h.Width; x++, f += 3)
+                {
+                    ((int*)to)[y * h.Width + x] = unchecked((int)0xff000000) | f[2] << 16 | f[1] << 8 | f[0];
+                }
+            }
+            s.GetTime(out long start, out long end);
+            c.SetTime(new DsLong(start), new DsLong(end));
+            return c;
         }
     }
 

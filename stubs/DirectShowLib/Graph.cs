@@ -165,6 +165,8 @@ namespace DirectShowLib
     {
         internal readonly List<Pin> Pins = new List<Pin>();
         internal Graph Graph;
+        private IntPtr _buffer;
+        private int _size;
 
         internal StandInFilter(params string[] pins)
         {
@@ -196,14 +198,23 @@ namespace DirectShowLib
         internal virtual void EndOfStream()
         {
         }
+
+        /// <summary>A sample over this filter's own buffer, which the next call reuses.</summary>
+        internal Sample NewSample(int size)
+        {
+            if (size != _size)
+            {
+                Marshal.FreeHGlobal(_buffer);
+                _buffer = Marshal.AllocHGlobal(_size = size);
+            }
+            return new Sample(_buffer, size);
+        }
     }
 
     /// <summary>A filter with one output pin that makes samples on the graph's streaming thread.</summary>
     internal abstract class Source : StandInFilter
     {
         internal Fmt Format;
-        private IntPtr _buffer;
-        private int _size;
 
         internal Source() : base("Output")
         {
@@ -217,16 +228,6 @@ namespace DirectShowLib
 
         /// <summary>The next sample, or null at the end of the stream.</summary>
         internal abstract Sample Next();
-
-        protected Sample NewSample(int size)
-        {
-            if (size != _size)
-            {
-                Marshal.FreeHGlobal(_buffer);
-                _buffer = Marshal.AllocHGlobal(_size = size);
-            }
-            return new Sample(_buffer, size);
-        }
     }
 
     /// <summary>The graph's filters as they were when the list was asked for.</summary>
