@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -265,16 +267,37 @@ namespace SharpAnimator.Tests
         public void RenderedAviImportsBackAndKeysAsBackgroundVideo()
         {
             ProjectSettings project = ProjectOf(Color.Red, Color.Blue);
-            project.ListFrames[1].Length = 2;
-            using (new SoundRecorder(null, Path.Combine(project.ProjectDirector, "sound.wav"), _form))
+            project.ListFrames[1].Length = 4;
+            // 0.5 s of 8 kHz 16-bit mono sound; the film's 5 frames at 25 fps take 3200 bytes of it.
+            byte[] sound = Enumerable.Range(0, 8000).Select(i => (byte)(i * 7)).ToArray();
+            using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(project.ProjectDirector, "sound.wav"))))
             {
+                w.Write("RIFF".ToCharArray());
+                w.Write(36 + sound.Length);
+                w.Write("WAVEfmt ".ToCharArray());
+                Array.ForEach(new[] { 16, 1 | 1 << 16, 8000, 16000, 2 | 16 << 16 }, w.Write);
+                w.Write("data".ToCharArray());
+                w.Write(sound.Length);
+                w.Write(sound);
             }
             project.SoundName = "sound.wav";
             ClickAndWait("renderAviToolStripMenuItem");
             string avi = Path.Combine(project.ProjectDirector, "Film.avi");
 
+            byte[] file = File.ReadAllBytes(avi);
+            List<byte> written = new List<byte>();
+            for (int i = 12; i + 8 <= file.Length; )
+            {
+                string id = Encoding.ASCII.GetString(file, i, 4);
+                int size = BitConverter.ToInt32(file, i + 4);
+                if (id == "01wb")
+                    written.AddRange(new ArraySegment<byte>(file, i + 8, size));
+                i += id == "LIST" ? 12 : 8 + size + (size & 1);
+            }
+            Assert.Equal(sound.Take(3200), written);
+
             _form.ImportAvi(avi);
-            Assert.Equal(new[] { Color.Red, Color.Blue, Color.Blue }.Select(c => c.ToArgb()), project.ListFrames.Skip(2).Select(f => Centre(f.Bitmap).ToArgb()));
+            Assert.Equal(new[] { Color.Red, Color.Blue, Color.Blue, Color.Blue, Color.Blue }.Select(c => c.ToArgb()), project.ListFrames.Skip(2).Select(f => Centre(f.Bitmap).ToArgb()));
 
             _form.SetChromaBackgroundVideo(avi);
             Assert.True(File.Exists(Path.Combine(project.ProjectDirector, "ChromaKeyBackground_Film", "Film.axl")));

@@ -1,5 +1,6 @@
 // Stand-ins for DirectShow's AVI mux, file writer, AVI file source and DES MediaDet: uncompressed
-// AVI files (RIFF 'AVI ', one video stream of DIB frames, rows bottom-up as stored).
+// AVI files (RIFF 'AVI ', a video stream of DIB frames, rows bottom-up as stored, and a PCM sound
+// stream when the mux's second input gets one).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,14 +29,16 @@ namespace DirectShowLib
     }
 
     /// <summary>
-    /// AVI mux: writes the frames reaching input 0 to the file of the file writer on its output,
-    /// at the stream's frame rate. Audio on input 1 is dropped.
+    /// AVI mux: writes the frames reaching input 0, at the stream's frame rate, and the sound
+    /// reaching input 1 to the file of the file writer on its output. Samples that start at or
+    /// after an input's StopAt time are dropped. Nothing is written while input 0 is unconnected.
     /// </summary>
     public class AviDest : StandInFilter
     {
         private BinaryWriter _file;
         private VideoInfoHeader _video;
-        private readonly List<int> _sizes = new List<int>();
+        private WaveFormatEx _audio;
+        private readonly List<KeyValuePair<string, int>> _chunks = new List<KeyValuePair<string, int>>();
 
         public AviDest() : base("Input 01", "Input 02", "AVI Out")
         {
@@ -44,7 +47,8 @@ namespace DirectShowLib
         internal override void Receive(Pin pin, Sample s)
         {
             var writer = Out.Peer?.Filter as FileWriter;
-            if (pin != Pins[0] || writer == null)
+            s.GetTime(out long start, out long end);
+            if (Pins[0].Peer == null || writer == null || start >= pin.StopTime)
             {
                 return;
             }
@@ -52,16 +56,19 @@ namespace DirectShowLib
             {
                 if (_file == null)
                 {
-                    _video = pin.Type.Video;
+                    _video = Pins[0].Type.Video;
+                    _audio = Pins[1].Type?.Info as WaveFormatEx;
                     _file = new BinaryWriter(File.Create(writer.FileName));
                     WriteHeader();
                 }
                 var data = new byte[s.GetActualDataLength()];
                 s.GetPointer(out IntPtr p);
                 Marshal.Copy(p, data, 0, data.Length);
-                Chunk("00db", data.Length);
+                string id = pin == Pins[0] ? "00db" : "01wb";
+                Chunk(id, data.Length);
                 _file.Write(data);
-                _sizes.Add(data.Length);
+                _file.Write(new byte[data.Length & 1]);
+                _chunks.Add(new KeyValuePair<string, int>(id, data.Length));
             }
         }
 
@@ -73,21 +80,21 @@ namespace DirectShowLib
                 {
                     return;
                 }
-                Chunk("idx1", 16 * _sizes.Count);
+                Chunk("idx1", 16 * _chunks.Count);
                 int offset = 4;
-                foreach (int size in _sizes)
+                foreach (var c in _chunks)
                 {
-                    Fourcc("00db");
+                    Fourcc(c.Key);
                     _file.Write(0x10);
                     _file.Write(offset);
-                    _file.Write(size);
-                    offset += 8 + size;
+                    _file.Write(c.Value);
+                    offset += 8 + c.Value + (c.Value & 1);
                 }
                 _file.Seek(0, SeekOrigin.Begin);
                 WriteHeader();
                 _file.Close();
                 _file = null;
-                _sizes.Clear();
+                _chunks.Clear();
             }
         }
 
@@ -102,15 +109,28 @@ namespace DirectShowLib
         private void WriteHeader()
         {
             BitmapInfoHeader h = _video.BmiHeader;
-            int frames = _sizes.Count, movi = 4, max = 0;
-            _sizes.ForEach(n => { movi += 8 + n; max = Math.Max(max, n); });
+            int frames = 0, movi = 4, max = 0, sound = 0, maxSound = 0, strl = _audio == null ? 0 : 102;
+            foreach (var c in _chunks)
+            {
+                movi += 8 + c.Value + (c.Value & 1);
+                if (c.Key == "00db")
+                {
+                    frames++;
+                    max = Math.Max(max, c.Value);
+                }
+                else
+                {
+                    sound += c.Value;
+                    maxSound = Math.Max(maxSound, c.Value);
+                }
+            }
             int usec = (int)(_video.AvgTimePerFrame / 10);
-            Chunk("RIFF", 4 + 200 + 8 + movi + (frames > 0 ? 8 + 16 * frames : 0));
+            Chunk("RIFF", 4 + 200 + strl + 8 + movi + (_chunks.Count > 0 ? 8 + 16 * _chunks.Count : 0));
             Fourcc("AVI ");
-            Chunk("LIST", 192);
+            Chunk("LIST", 192 + strl);
             Fourcc("hdrl");
             Chunk("avih", 56);
-            foreach (int n in new[] { usec, max * (usec > 0 ? 1000000 / usec : 0), 0, 0x10, frames, 0, 1, max, h.Width, h.Height, 0, 0, 0, 0 })
+            foreach (int n in new[] { usec, max * (usec > 0 ? 1000000 / usec : 0), 0, 0x10, frames, 0, strl == 0 ? 1 : 2, max, h.Width, h.Height, 0, 0, 0, 0 })
             {
                 _file.Write(n);
             }
@@ -128,6 +148,25 @@ namespace DirectShowLib
             {
                 _file.Write(n);
             }
+            if (_audio != null)
+            {
+                Chunk("LIST", 94);
+                Fourcc("strl");
+                Chunk("strh", 56);
+                Fourcc("auds");
+                foreach (int n in new[] { 0, 0, 0, 0, _audio.nBlockAlign, _audio.nAvgBytesPerSec, 0, sound / _audio.nBlockAlign, maxSound, -1, _audio.nBlockAlign, 0, 0 })
+                {
+                    _file.Write(n);
+                }
+                Chunk("strf", 18);
+                _file.Write(_audio.wFormatTag);
+                _file.Write(_audio.nChannels);
+                _file.Write(_audio.nSamplesPerSec);
+                _file.Write(_audio.nAvgBytesPerSec);
+                _file.Write(_audio.nBlockAlign);
+                _file.Write(_audio.wBitsPerSample);
+                _file.Write((short)0);
+            }
             Chunk("LIST", movi);
             Fourcc("movi");
         }
@@ -143,6 +182,32 @@ namespace DirectShowLib
 
         internal AviFile(string path)
         {
+            Walk(path, (id, size, r) =>
+            {
+                if (id == "avih")
+                {
+                    MicroSecPerFrame = r.ReadInt32();
+                    r.ReadBytes(12);
+                    Frames = r.ReadInt32();
+                }
+                else if (id == "strf" && Format == null)
+                {
+                    r.ReadBytes(4);
+                    int width = r.ReadInt32(), height = r.ReadInt32();
+                    r.ReadInt16();
+                    Format = Fmt.Rgb(width, height, r.ReadInt16(), MicroSecPerFrame * 10L);
+                }
+                else if (id == "00db" || id == "00dc")
+                {
+                    Offsets.Add(r.BaseStream.Position);
+                    Sizes.Add(size);
+                }
+            });
+        }
+
+        /// <summary>Calls each with the id, size and reader of every chunk of a RIFF file, lists' chunks too.</summary>
+        internal static void Walk(string path, Action<string, int, BinaryReader> each)
+        {
             using (var r = new BinaryReader(File.OpenRead(path)))
             {
                 while (r.BaseStream.Position + 8 <= r.BaseStream.Length)
@@ -155,24 +220,7 @@ namespace DirectShowLib
                         r.ReadInt32();
                         continue;
                     }
-                    if (id == "avih")
-                    {
-                        MicroSecPerFrame = r.ReadInt32();
-                        r.ReadBytes(12);
-                        Frames = r.ReadInt32();
-                    }
-                    else if (id == "strf" && Format == null)
-                    {
-                        r.ReadBytes(4);
-                        int width = r.ReadInt32(), height = r.ReadInt32();
-                        r.ReadInt16();
-                        Format = Fmt.Rgb(width, height, r.ReadInt16(), MicroSecPerFrame * 10L);
-                    }
-                    else if (id == "00db" || id == "00dc")
-                    {
-                        Offsets.Add(start);
-                        Sizes.Add(size);
-                    }
+                    each(id, size, r);
                     r.BaseStream.Position = start + size + (size & 1);
                 }
             }

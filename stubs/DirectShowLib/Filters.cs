@@ -1,6 +1,6 @@
 // Stand-ins for DirectShow's filters that the program uses: smart tee, video renderers (drawing
-// into the owner window), sound and null renderers (dropping samples), sample grabber, the push
-// source behind SourceFilter.dll, and the sound file source.
+// into the owner window), sound and null renderers (dropping samples: nothing is heard), sample
+// grabber, the push source behind SourceFilter.dll, and the WAV file source.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -224,11 +224,43 @@ namespace DirectShowLib
         }
     }
 
-    /// <summary>A sound file's source. It sends no samples: sound is neither played nor written.</summary>
-    internal class SoundSource : StandInFilter
+    /// <summary>A PCM WAV file's source: its data in timed samples of at most 0.05 s.</summary>
+    internal class SoundSource : Source
     {
-        internal SoundSource() : base("Output")
+        private WaveFormatEx _format;
+        private byte[] _data = new byte[0];
+        private int _next;
+
+        internal SoundSource(string path)
         {
+            AviFile.Walk(path, (id, size, r) =>
+            {
+                if (id == "fmt ")
+                {
+                    _format = new WaveFormatEx { wFormatTag = r.ReadInt16(), nChannels = r.ReadInt16(), nSamplesPerSec = r.ReadInt32(), nAvgBytesPerSec = r.ReadInt32(), nBlockAlign = r.ReadInt16(), wBitsPerSample = r.ReadInt16() };
+                }
+                else if (id == "data")
+                {
+                    _data = r.ReadBytes(size);
+                }
+            });
+            Format = new Fmt { Major = MediaType.Audio, Sub = MediaSubType.PCM, Kind = FormatType.WaveEx, Info = _format };
+        }
+
+        internal override void Begin() => _next = 0;
+
+        internal override Sample Next()
+        {
+            int size = Math.Min(_format.nAvgBytesPerSec / 20 / _format.nBlockAlign * _format.nBlockAlign, _data.Length - _next);
+            if (size <= 0)
+            {
+                return null;
+            }
+            Sample s = NewSample(size);
+            s.GetPointer(out IntPtr p);
+            Marshal.Copy(_data, _next, p, size);
+            s.SetTime(new DsLong(_next * 10000000L / _format.nAvgBytesPerSec), new DsLong((_next += size) * 10000000L / _format.nAvgBytesPerSec));
+            return s;
         }
     }
 

@@ -106,6 +106,7 @@ namespace DirectShowLib
         internal readonly PinDirection Dir;
         internal readonly string Name;
         internal Pin Peer;
+        internal long StopTime = long.MaxValue;
 
         internal Pin(StandInFilter filter, PinDirection dir, string name)
         {
@@ -156,8 +157,12 @@ namespace DirectShowLib
             return 0;
         }
 
-        // Audio reaching the mux is dropped, so its stop time changes nothing.
-        public int StopAt(DsLong ptStop, bool bSendExtra, int dwCookie) => 0;
+        // The mux drops the samples reaching this pin that start at or after the stop time.
+        public int StopAt(DsLong ptStop, bool bSendExtra, int dwCookie)
+        {
+            StopTime = ptStop.ToInt64();
+            return 0;
+        }
     }
 
     /// <summary>Base of the stand-in filters.</summary>
@@ -361,7 +366,7 @@ namespace DirectShowLib
 
         public int AddSourceFilter(string lpcwstrFileName, string lpcwstrFilterName, out IBaseFilter ppFilter)
         {
-            var source = new SoundSource();
+            var source = new SoundSource(lpcwstrFileName);
             AddFilter(source, lpcwstrFilterName);
             ppFilter = (IBaseFilter)Com.Rcw(source);
             return 0;
