@@ -153,7 +153,8 @@ namespace SharpAnimator.Tests
                 Action<string, int[]> chunk = (ids, ints) => { w.Write(ids.ToCharArray()); Array.ForEach(ints, w.Write); };
                 chunk("RIFF", new[] { 0 });
                 chunk("AVI LIST", new[] { 192 });
-                chunk("hdrlavih", new[] { 56, 100000, 0, 0, 0x10, colours.Length, 0, 1, 48, 5, 3, 0, 0, 0, 0, 0x5453494c, 116 });
+                chunk("hdrlavih", new[] { 56, 100000, 0, 0, 0x10, colours.Length, 0, 1, 48, 5, 3, 0, 0, 0, 0 });
+                chunk("LIST", new[] { 116 });
                 chunk("strlstrh", new[] { 56 });
                 chunk("vidsDIB ", new[] { 0, 0, 0, 1, 10, 0, colours.Length, 48, -1, 0, 0, 3 << 16 | 5 });
                 chunk("strf", new[] { 40, 40, 5, 3, 1 | 24 << 16, 0, 48, 0, 0, 0, 0 });
