@@ -116,6 +116,8 @@ namespace SharpAnimator
             // LoadAvi returns as soon as the graph runs. This wait holds the completion event
             // until EventWait has seen an end or abort event.
             _waitForme.WaitOne(); // dont progress until we're   sure that the video has been ran;
+            ((IMediaControl)m_FilterGraph).Stop();
+            Marshal.ReleaseComObject(m_FilterGraph);
             if (o != null) o(this, EventArgs.Empty);
         }
 
@@ -265,11 +267,16 @@ namespace SharpAnimator
             IntPtr pBuffer;
             hr = pSample.GetPointer(out pBuffer);
             IntPtr newBuffer = Marshal.AllocCoTaskMem(pSample.GetSize());
-            // The sample buffer belongs to the graph. The Bitmap is built over this copy and keeps
-            // pointing at it, so the copy must outlive the Bitmap.
+            // The sample buffer belongs to the graph. The frame is read from this copy into a
+            // Bitmap that holds its own pixels, so the copy is freed at once.
             CopyMemory(newBuffer, pBuffer, pSample.GetSize());
 
-            Bitmap b = new Bitmap(m_videoWidth, m_videoHeight, (int)m_stride, m_bitc == 24 ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : System.Drawing.Imaging.PixelFormat.Format32bppRgb, newBuffer);
+            Bitmap b;
+            using (Bitmap frame = new Bitmap(m_videoWidth, m_videoHeight, (int)m_stride, m_bitc == 24 ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : System.Drawing.Imaging.PixelFormat.Format32bppRgb, newBuffer))
+            {
+                b = new Bitmap(frame);
+            }
+            Marshal.FreeCoTaskMem(newBuffer);
             // DIB frames are stored bottom-up. This flip is a vertical flip that puts the first
             // row on top.
             b.RotateFlip(RotateFlipType.Rotate180FlipX); // no idea why this is need - if you call b.save you get the wrong way up image

@@ -207,7 +207,9 @@ namespace SharpAnimator
 
         internal ChromaKeyConfig Clone()
         {
-            return new ChromaKeyConfig { BgFullPath = _bgFullPath };
+            return new ChromaKeyConfig { BgFullPath = _bgFullPath, BgPath = _bgPath, BgVideoName = _bgVideoName,
+                ChromaType = chromaType, AlphaFunction_Lowbound = iAlphaFunction_Lowbound,
+                AlphaFunction_Upperbound = iAlphaFunction_Upperbound, SoftenGreen = bSoftenGreen };
         }
 
         internal void ClearImage()

@@ -33,8 +33,8 @@ namespace SharpAnimator
                 // replaced or disposed.
                 pictureBox1.Image = (Bitmap)_fp.Bitmap.Clone();
                 // Setting Value raises ValueChanged, which writes the value back to _fp, so _fp
-                // must be assigned first. The control keeps its default range of 0 to 100, and any
-                // Length outside that throws ArgumentOutOfRangeException.
+                // must be assigned first. The control's range of 0 to int.MaxValue holds any Length
+                // that is not negative.
                 numericUpDown1.Value = _fp.Length;
                 toolTip1.SetToolTip(pictureBox1, value.ToString());
                 toolTip1.Active = true;
@@ -76,7 +76,7 @@ namespace SharpAnimator
             }
             else if (e.Button == MouseButtons.Right)
             {
-                contextMenuStrip1.Show();
+                contextMenuStrip1.Show(MousePosition);
             }
         }
 

@@ -168,15 +168,16 @@ namespace SharpAnimator
 
         private void Init(string projectDirectory, ProjectSettings settings, bool render)
         {
-            // While an event thread from an earlier call still exists, Init only stops the graph
-            // and ends that thread. File name, pins and sound stay as the previous call left them.
-            if (_eventThread != null)
+            // While an event thread from an earlier call still exists, Init first stops the graph
+            // and waits for that thread to end. The field is read once, because the thread clears
+            // it when it ends.
+            Thread eventThread = _eventThread;
+            if (eventThread != null)
             {
                 Stop();
-                _eventThread.Abort();
+                eventThread.Abort();
+                eventThread.Join();
                 _eventThread = null;
-
-                return;
             }
 
             _projectSettings = settings;
@@ -212,8 +213,9 @@ namespace SharpAnimator
 
             if (_render)
             {
-                // If a preview run left the capture pin unconnected, it is connected straight to
-                // mux input 0 again. A pin that is still connected is left as it is.
+                // If a preview run left the capture pin unconnected, it is connected to mux input 0
+                // again, through the compressor when there is one. A pin that is still connected is
+                // left as it is.
                 hr = _renderPin.ConnectedTo(out renderPinConnectedTo);
 
                 if (renderPinConnectedTo == null)
@@ -222,6 +224,23 @@ namespace SharpAnimator
 
                     hr = _renderPin.Disconnect();
                     hr = renderPinConnectedTo.Disconnect();
+
+                    // A compressor that SetupCompression put in the graph goes back between them.
+                    IBaseFilter compressor = null;
+                    if (_compressor != null)
+                    {
+                        m_FilterGraph.FindFilterByName("Compressor", out compressor);
+                    }
+                    if (compressor != null)
+                    {
+                        IPin compressorOut = DsFindPin.ByDirection(compressor, PinDirection.Output, 0);
+                        hr = compressorOut.Disconnect();
+                        hr = m_FilterGraph.Connect(compressorOut, renderPinConnectedTo);
+                        DsError.ThrowExceptionForHR(hr);
+
+                        renderPinConnectedTo = DsFindPin.ByDirection(compressor, PinDirection.Input, 0);
+                        hr = renderPinConnectedTo.Disconnect();
+                    }
 
                     hr = m_FilterGraph.Connect(_renderPin, renderPinConnectedTo);
                     DsError.ThrowExceptionForHR(hr);
@@ -739,6 +758,12 @@ namespace SharpAnimator
                 {
                     ((IMediaEventSink)m_FilterGraph).Notify(EventCode.UserAbort, IntPtr.Zero, IntPtr.Zero);
                     Thread.Sleep(0);
+                    // The event thread ends on that UserAbort before the graph it reads is released.
+                    Thread eventThread = _eventThread;
+                    if (eventThread != null)
+                    {
+                        eventThread.Join();
+                    }
 
                     Marshal.ReleaseComObject(m_FilterGraph);
                     m_FilterGraph = null;

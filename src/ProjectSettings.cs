@@ -297,7 +297,9 @@ namespace SharpAnimator
         {
             foreach (FrameProperties fp in _frames)
             {
-                fp.Bitmap.Save(_loadedFrom + Path.DirectorySeparatorChar + fp.Name + ".bmp");
+                // Bitmap may hold only the thumbnail LoadImages made, so the full picture is read
+                // from the frame's file.
+                fp.CloneImage().Save(_loadedFrom + Path.DirectorySeparatorChar + fp.Name + ".bmp");
             }
         }
 
@@ -546,6 +548,7 @@ namespace SharpAnimator
             {
                 Image i = Clipboard.GetImage();
                 Bitmap b = new Bitmap(i, new Size(_frameWidth, _frameHeight));
+                i.Dispose();
                 res.Add(AddImage(currentSel == -1 ? currentSel : currentSel++, b, null));
             }
             NotifyOfDataChanged();

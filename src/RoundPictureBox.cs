@@ -89,6 +89,7 @@ namespace SharpAnimator
                 {
                     graphics.DrawPath(pen, gp);
                 }
+                br.Dispose();
             }
         }
         #endregion

@@ -141,7 +141,7 @@ namespace SharpAnimator {
                 sr = null;
                 // StartDub cleared the project's sound name. Stopping sets it to the recording's
                 // file name.
-                if (dubCheckBox.Checked) _projectSettings.SoundName = soundNameTextBox.Text;
+                if (dubCheckBox.Checked && _projectSettings != null) _projectSettings.SoundName = soundNameTextBox.Text;
                 startStopButton.Text = "Record";
                 return;
             }

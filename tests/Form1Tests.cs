@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using DirectShowLib;
 using Xunit;
 
 namespace SharpAnimator.Tests
@@ -189,6 +190,7 @@ namespace SharpAnimator.Tests
             FloatingPreviewForm floating = _form.Controls.OfType<FloatingPreviewForm>().Single();
             Message m = new Message();
             typeof(FloatingPreviewForm).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(floating, new object[] { m, Keys.F8 });
+            project.ListFrames[1].Length = 150;
             Click("saveToolStripMenuItem");
             string axl = Path.Combine(_dir, "Walk", "Walk.axl");
             Assert.True(File.Exists(Path.Combine(_dir, "Walk", "Frame 1.bmp")));
@@ -197,6 +199,7 @@ namespace SharpAnimator.Tests
 
             Assert.NotSame(project, Field<ProjectSettings>(_form, "_project"));
             Assert.Equal(new[] { "Frame 0", "Frame 1" }, Field<ProjectSettings>(_form, "_project").ListFrames.Select(f => f.Name));
+            Assert.Equal(151, Field<ProjectSettings>(_form, "_project").FullFrameCount);
             Assert.Equal(new[] { axl }, ApplicationSettings.Instance.MRUs);
         }
 
@@ -261,6 +264,9 @@ namespace SharpAnimator.Tests
             Click("loopToolStripMenuItem");
             Click("playToolStripMenuItem1");
             Thread.Sleep(300);
+            Click("playToolStripMenuItem1");
+            Thread.Sleep(300);
+            Application.DoEvents();
             ClickAndWait("stopToolStripMenuItem", "Stopped: UserAbort");
         }
 
@@ -282,7 +288,14 @@ namespace SharpAnimator.Tests
                 w.Write(sound);
             }
             project.SoundName = "sound.wav";
+            ApplicationSettings.Instance.CompressionName = "Stand-in Pass-through Compressor";
+            ClickAndWait("playToolStripMenuItem1");
             ClickAndWait("renderAviToolStripMenuItem");
+            IBaseFilter compressor;
+            IPin intoCompressor;
+            Field<IFilterGraph2>(Field<PlayerRenderer>(_form, "_player"), "m_FilterGraph").FindFilterByName("Compressor", out compressor);
+            DsFindPin.ByDirection(compressor, PinDirection.Input, 0).ConnectedTo(out intoCompressor);
+            Assert.NotNull(intoCompressor);
             string avi = Path.Combine(project.ProjectDirector, "Film.avi");
 
             byte[] file = File.ReadAllBytes(avi);

@@ -105,6 +105,8 @@ namespace SharpAnimator.Tests
             Find<CheckBox>("Auto Dubb").Checked = true;
 
             Record(200);
+            _form.ProjectSettings = null;
+            Record(200);
             main.Close();
 
             Assert.Equal("SoundRecording.wav", project.SoundName);
