@@ -226,13 +226,10 @@ namespace SharpAnimator
                     hr = renderPinConnectedTo.Disconnect();
 
                     // A compressor that SetupCompression put in the graph goes back between them.
-                    IBaseFilter compressor = null;
                     if (_compressor != null)
                     {
+                        IBaseFilter compressor;
                         m_FilterGraph.FindFilterByName("Compressor", out compressor);
-                    }
-                    if (compressor != null)
-                    {
                         IPin compressorOut = DsFindPin.ByDirection(compressor, PinDirection.Output, 0);
                         hr = compressorOut.Disconnect();
                         hr = m_FilterGraph.Connect(compressorOut, renderPinConnectedTo);
