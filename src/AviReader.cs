@@ -116,8 +116,6 @@ namespace SharpAnimator
             // LoadAvi returns as soon as the graph runs. This wait holds the completion event
             // until EventWait has seen an end or abort event.
             _waitForme.WaitOne(); // dont progress until we're   sure that the video has been ran;
-            ((IMediaControl)m_FilterGraph).Stop();
-            Marshal.ReleaseComObject(m_FilterGraph);
             if (o != null) o(this, EventArgs.Empty);
         }
 
