@@ -56,7 +56,7 @@ namespace SharpAnimator
         {
             if (keyData == Keys.F8)
             {
-                ((Form1)this.Parent).DoSnap();
+                ((Form1)this.Owner).DoSnap();
                 // Returning true marks F8 as handled, so no control in this window also receives
                 // it.
                 return true;

@@ -423,20 +423,17 @@ namespace SharpAnimator
         }
 
         /// <summary>
-        /// The camera picture moves into a window of its own inside this one, and back when that
-        /// window closes.
+        /// The camera picture moves into a floating window of its own, owned by this one, and back
+        /// when that window closes.
         /// </summary>
         private void floatingPreviewToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (_camGraph == null)
                 return;
             FloatingPreviewForm fp = new FloatingPreviewForm((IVideoWindow)_camGraph, cameraPictureBox);
-            fp.TopLevel = false;
             fp.Controls.Add(cameraPictureBox);
             fp.FormClosed += delegate { roundPictureBox1.Controls.Add(cameraPictureBox); };
-            Controls.Add(fp);
-            fp.Show();
-            fp.BringToFront();
+            fp.Show(this);
         }
 
         #endregion

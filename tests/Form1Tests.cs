@@ -187,9 +187,11 @@ namespace SharpAnimator.Tests
             Snap();
             Assert.Equal(255, ((Bitmap)project.ListFrames[0].Bitmap).GetPixel(0, 0).A);
             Click("floatingPreviewToolStripMenuItem");
-            FloatingPreviewForm floating = _form.Controls.OfType<FloatingPreviewForm>().Single();
+            FloatingPreviewForm floating = _form.OwnedForms.OfType<FloatingPreviewForm>().Single();
+            Assert.True(floating.TopLevel);
             Message m = new Message();
             typeof(FloatingPreviewForm).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(floating, new object[] { m, Keys.F8 });
+            Assert.Equal(2, project.ListFrames.Count);
             project.ListFrames[1].Length = 150;
             Click("saveToolStripMenuItem");
             string axl = Path.Combine(_dir, "Walk", "Walk.axl");
