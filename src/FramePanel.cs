@@ -60,6 +60,11 @@ namespace SharpAnimator
             {
                 components.Dispose();
             }
+            // The picture box's clone of the frame goes with the panel.
+            if (disposing && pictureBox1.Image != null)
+            {
+                pictureBox1.Image.Dispose();
+            }
             if (_fp != null)
             {
                 _fp.Dispose();
