@@ -26,36 +26,7 @@ namespace SharpAnimator
 
         private const int E_Abort = unchecked((int)0x80004004);
 
-        EventHandler o;
-        /// <summary>
-        /// Lock-free add and remove retry CompareExchange until no other thread has swapped the
-        /// delegate between the read and the write.
-        /// </summary>
-        public event EventHandler CompletedLoadEvent
-        {
-            add
-            {
-                EventHandler eh = o;
-                EventHandler current;
-                do
-                {
-                    current = eh;
-                    EventHandler eh2 = (EventHandler)System.Delegate.Combine(current, value);
-                    eh = System.Threading.Interlocked.CompareExchange<EventHandler>(ref o, eh2, current);
-                } while (eh != current);
-            }
-            remove
-            {
-                EventHandler eh = o;
-                EventHandler current;
-                do
-                {
-                    current = eh;
-                    EventHandler eh2 = (EventHandler)System.Delegate.Remove(current, value);
-                    eh = System.Threading.Interlocked.CompareExchange<EventHandler>(ref o, eh2, current);
-                } while (eh != current);
-            }
-        }
+        public event EventHandler CompletedLoadEvent;
 
         private BackgroundWorker _bg;
         private int m_videoWidth;
@@ -93,10 +64,10 @@ namespace SharpAnimator
             
                 // Expected frames are stream length in seconds times frame rate, truncated. For
                 // example, 10.5 s at 25 fps gives 262.
-                using (var LoaderProgress = new LoaderProgress((int)(streamLength * frameRate), GetBitmapsFromAVI, fileName))
+                using (var loaderProgress = new LoaderProgress((int)(streamLength * frameRate), GetBitmapsFromAVI, fileName))
                 {
-                    LoaderProgress.Text = "Loading AVI";
-                    LoaderProgress.ShowDialog();
+                    loaderProgress.Text = "Loading AVI";
+                    loaderProgress.ShowDialog();
                 }
             }
             catch (Exception e) // if the avi reading code fails there could also be a problem with the video driver etc
@@ -116,7 +87,7 @@ namespace SharpAnimator
             // LoadAvi returns as soon as the graph runs. This wait holds the completion event
             // until EventWait has seen an end or abort event.
             _waitForme.WaitOne(); // dont progress until we're   sure that the video has been ran;
-            if (o != null) o(this, EventArgs.Empty);
+            if (CompletedLoadEvent != null) CompletedLoadEvent(this, EventArgs.Empty);
         }
 
         private void LoadAvi(KeyValuePair<object, BackgroundWorker> cookie)
@@ -244,7 +215,7 @@ namespace SharpAnimator
                     DsError.ThrowExceptionForHR(hr);
                 }
 
-            } while (exitCode == (EventCode)0);
+            } while (exitCode == 0);
             // Released on error aborts too, so GetBitmapsFromAVI never waits past the graph's end.
             _waitForme.Set();
         }
@@ -270,7 +241,7 @@ namespace SharpAnimator
             CopyMemory(newBuffer, pBuffer, pSample.GetSize());
 
             Bitmap b;
-            using (Bitmap frame = new Bitmap(m_videoWidth, m_videoHeight, (int)m_stride, m_bitc == 24 ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : System.Drawing.Imaging.PixelFormat.Format32bppRgb, newBuffer))
+            using (Bitmap frame = new Bitmap(m_videoWidth, m_videoHeight, m_stride, m_bitc == 24 ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : System.Drawing.Imaging.PixelFormat.Format32bppRgb, newBuffer))
             {
                 b = new Bitmap(frame);
             }
