@@ -38,7 +38,7 @@ namespace SharpAnimator
         private IPin _renderPin;
 
         [DllImport("kernel32", CallingConvention = CallingConvention.Winapi)]
-        public static extern IntPtr LoadLibrary(string librayName);
+        public static extern IntPtr LoadLibrary(string libraryName);
 
         [DllImport("kernel32", CallingConvention = CallingConvention.Winapi)]
         public static extern int GetLastError();
@@ -84,13 +84,13 @@ namespace SharpAnimator
 
                 // A name with no matching device leaves _compressor null, which means no
                 // compression.
-                DsDevice[] ActiveFilters = DsDevice.GetDevicesOfCat(FilterCategory.VideoCompressorCategory);
+                DsDevice[] compressors = DsDevice.GetDevicesOfCat(FilterCategory.VideoCompressorCategory);
 
-                foreach (DsDevice temp in ActiveFilters)
+                foreach (DsDevice device in compressors)
                 {
-                    if (temp.Name == ApplicationSettings.Instance.CompressionName)
+                    if (device.Name == ApplicationSettings.Instance.CompressionName)
                     {
-                        _compressor = temp;
+                        _compressor = device;
                         break;
                     }
                 }
@@ -247,36 +247,36 @@ namespace SharpAnimator
             {
                 // In preview the capture branch is cut from the mux, so frames go only to the
                 // video renderer.
-                IPin aviPin2 = DsFindPin.ByDirection((IBaseFilter)_aviDest, PinDirection.Input, 0);
+                IPin avidestPinIn = DsFindPin.ByDirection((IBaseFilter)_aviDest, PinDirection.Input, 0);
                 
                 hr = _renderPin.Disconnect();
-                hr = aviPin2.Disconnect();
+                hr = avidestPinIn.Disconnect();
             }
 
             if (!string.IsNullOrEmpty(_projectSettings.SoundName))
             {
-                IBaseFilter filter2;
-                IPin cPin = null;
+                IBaseFilter soundTee;
+                IPin soundTeePreview = null;
 
                 IBaseFilter myRenderer = null;
 
                 // The second smart tee is added only once, on the first run with a sound. Later
-                // runs find it by name, and then cPin stays null unless the audio renderer is
-                // swapped below.
+                // runs find it by name, and then soundTeePreview stays null unless the audio
+                // renderer is swapped below.
                 if (soundFileSource == null)
                 {
-                    filter2 = (IBaseFilter)new SmartTee();
+                    soundTee = (IBaseFilter)new SmartTee();
 
-                    hr = m_FilterGraph.AddFilter(filter2, "iSmartTee2");
-                    cPin = DsFindPin.ByName(filter2 as IBaseFilter, "Preview");
+                    hr = m_FilterGraph.AddFilter(soundTee, "iSmartTee2");
+                    soundTeePreview = DsFindPin.ByName(soundTee, "Preview");
                 }
                 else
                 {
-                    hr = m_FilterGraph.FindFilterByName("iSmartTee2", out filter2);
+                    hr = m_FilterGraph.FindFilterByName("iSmartTee2", out soundTee);
                 }
 
-                IPin commonSink = DsFindPin.ByName(filter2, "Capture");
-                IPin soundSink = DsFindPin.ByDirection(filter2, PinDirection.Input, 0);
+                IPin soundTeeCapture = DsFindPin.ByName(soundTee, "Capture");
+                IPin soundSink = DsFindPin.ByDirection(soundTee, PinDirection.Input, 0);
 
                 // The previous sound source is removed and fully released so that a changed
                 // SoundName takes effect. FinalReleaseComObject drops every wrapper reference at
@@ -305,20 +305,20 @@ namespace SharpAnimator
 
                 m_FilterGraph.FindFilterByName("sRenderer", out myRenderer);
 
-                IPin ioPin;
+                IPin rendererPinIn;
 
                 
-                Guid clsID2;
+                Guid classId;
                 IPin pinOnRender;
-                IMediaFilter x;
+                IMediaFilter mediaFilter;
 
                 if (render)
                 {
 
-                    myRenderer.GetClassID(out clsID2);
+                    myRenderer.GetClassID(out classId);
                     // When rendering, a sRenderer with this class ID is replaced by a
                     // NullRenderer, so the audio is carried to the file without being played.
-                    if (clsID2 == new Guid("79376820-07D0-11cf-A24D-0020AFD79767"))
+                    if (classId == typeof(DSoundRender).GUID)
                     {
                         pinOnRender = DsFindPin.ByDirection(myRenderer, PinDirection.Input, 0);
                         if (pinOnRender != null)
@@ -336,24 +336,24 @@ namespace SharpAnimator
                         hr = m_FilterGraph.AddFilter(myRenderer, "sRenderer");
                         DsError.ThrowExceptionForHR(hr);
 
-                        cPin = DsFindPin.ByName(filter2, "Preview");
+                        soundTeePreview = DsFindPin.ByName(soundTee, "Preview");
                     }
 
                     // With no reference clock, samples pass as fast as the filters allow instead
                     // of at playback speed.
-                    x = m_FilterGraph as IMediaFilter;
+                    mediaFilter = m_FilterGraph as IMediaFilter;
 
-                    if (x != null)
+                    if (mediaFilter != null)
                     {
-                        hr = x.SetSyncSource(null);
+                        hr = mediaFilter.SetSyncSource(null);
                     }
                 }
                 else
                 {
-                    myRenderer.GetClassID(out clsID2);
+                    myRenderer.GetClassID(out classId);
                     // For preview, a sRenderer with this class ID is replaced by a DSoundRender,
                     // so the sound is heard again after a render.
-                    if (clsID2 == new Guid("C1F400A4-3F08-11d3-9F0B-006008039E37"))
+                    if (classId == typeof(NullRenderer).GUID)
                     {
                         pinOnRender = DsFindPin.ByDirection(myRenderer, PinDirection.Input, 0);
                         if (pinOnRender != null)
@@ -371,32 +371,32 @@ namespace SharpAnimator
                         hr = m_FilterGraph.AddFilter(myRenderer, "sRenderer");
                         DsError.ThrowExceptionForHR(hr);
 
-                        cPin = DsFindPin.ByName(filter2, "Preview");
+                        soundTeePreview = DsFindPin.ByName(soundTee, "Preview");
                     }
                 }
-                ioPin = DsFindPin.ByDirection(myRenderer, PinDirection.Input, 0);
+                rendererPinIn = DsFindPin.ByDirection(myRenderer, PinDirection.Input, 0);
 
-                if (cPin != null)
+                if (soundTeePreview != null)
                 {
-                    hr = m_FilterGraph.Connect(cPin, ioPin);
+                    hr = m_FilterGraph.Connect(soundTeePreview, rendererPinIn);
                 }
 
-                IPin avidestPin3;
+                IPin avidestPinSound;
                 // Mux input 1 takes the audio from the second tee's Capture pin. Input 0 is
                 // reserved for video.
-                avidestPin3 = DsFindPin.ByDirection((IBaseFilter)_aviDest, PinDirection.Input, 1);
+                avidestPinSound = DsFindPin.ByDirection((IBaseFilter)_aviDest, PinDirection.Input, 1);
 
-                IAMStreamControl asc;
-                asc = avidestPin3 as IAMStreamControl;
+                IAMStreamControl streamControl;
+                streamControl = avidestPinSound as IAMStreamControl;
                 
                 // Stream-control times are in 100 ns units, so the sound input of the mux is
                 // stopped at the video's length. For example, 250 frames at 25 fps gives 10000000
                 // * 250 / 25 = 100000000, which is 10 s. The multiplication comes first so whole
                 // seconds are not truncated, and the long literal keeps the product from
                 // overflowing int.
-                hr = asc.StopAt((DsLong)(10000000L * settings.FullFrameCount / m_ImageHandler.FPS), true, 0);
+                hr = streamControl.StopAt((DsLong)(10000000L * settings.FullFrameCount / m_ImageHandler.FPS), true, 0);
 
-                hr = m_FilterGraph.Connect(commonSink, avidestPin3);
+                hr = m_FilterGraph.Connect(soundTeeCapture, avidestPinSound);
 
             }      
             else
@@ -405,16 +405,16 @@ namespace SharpAnimator
 
                 if (soundFileSource != null)
                 {
-                    IPin pinC;
+                    IPin soundTeePinIn;
                     IBaseFilter smartTee;
 
                     hr = m_FilterGraph.FindFilterByName("iSmartTee2", out smartTee);
-                    pinC = DsFindPin.ByDirection(smartTee, PinDirection.Input, 0);
-                    IPin pin4 = DsFindPin.ByDirection(soundFileSource, PinDirection.Output, 0);
+                    soundTeePinIn = DsFindPin.ByDirection(smartTee, PinDirection.Input, 0);
+                    IPin soundOut = DsFindPin.ByDirection(soundFileSource, PinDirection.Output, 0);
 
                     hr = m_FilterGraph.RemoveFilter(soundFileSource);
-                    hr = m_FilterGraph.Disconnect(pin4);
-                    hr = m_FilterGraph.Disconnect(pinC);
+                    hr = m_FilterGraph.Disconnect(soundOut);
+                    hr = m_FilterGraph.Disconnect(soundTeePinIn);
                     Marshal.FinalReleaseComObject(soundFileSource);
 
                     soundFileSource = null;
@@ -469,13 +469,13 @@ namespace SharpAnimator
                 m_FilterGraph.RemoveFilter(myCurrentCompressor);
             }
 
-            Object ooo;
+            Object boundObject;
 
             IBaseFilter myCompressor;
 
-            Guid lll = new Guid("56a86895-0ad4-11ce-b03a-0020af0ba770");
-            _compressor.Mon.BindToObject(null, null, ref lll, out ooo);
-            myCompressor = ooo as IBaseFilter;
+            Guid iid = typeof(IBaseFilter).GUID;
+            _compressor.Mon.BindToObject(null, null, ref iid, out boundObject);
+            myCompressor = boundObject as IBaseFilter;
 
 
             m_FilterGraph.AddFilter(myCompressor, "Compressor");
@@ -515,14 +515,11 @@ namespace SharpAnimator
                 CreateOne delCreateOne = (CreateOne)Marshal.GetDelegateForFunctionPointer(pointer, typeof(CreateOne));
                 IntPtr iUnknown = delCreateOne();
 
-                object pierceA;
-                pierceA = Marshal.GetObjectForIUnknown(iUnknown);
-
-                IBaseFilter cFilter = (IBaseFilter)pierceA;
+                IBaseFilter sourceFilter = (IBaseFilter)Marshal.GetObjectForIUnknown(iUnknown);
 
                 try
                 {
-                    IPin pin = DsFindPin.ByDirection(cFilter, PinDirection.Output, 0);
+                    IPin pin = DsFindPin.ByDirection(sourceFilter, PinDirection.Output, 0);
                     try
                     {
                         // The media type and the sample callback are set on the output pin before
@@ -538,10 +535,10 @@ namespace SharpAnimator
                     }
 
                     // Now add the interface to the graph
-                    hr = m_FilterGraph.AddFilter(cFilter, "SourceFilter");
+                    hr = m_FilterGraph.AddFilter(sourceFilter, "SourceFilter");
                     Marshal.ThrowExceptionForHR(hr);
 
-                    pin = DsFindPin.ByDirection(cFilter, PinDirection.Output, 0);
+                    pin = DsFindPin.ByDirection(sourceFilter, PinDirection.Output, 0);
 
                     //This my second attempt at Alternate Renderer
                     IBaseFilter vmr;
@@ -624,7 +621,7 @@ namespace SharpAnimator
                 {
                     // The graph holds its own reference after AddFilter, so this wrapper can be
                     // released.
-                    Marshal.ReleaseComObject(cFilter);
+                    Marshal.ReleaseComObject(sourceFilter);
                 }
 
 
@@ -705,10 +702,10 @@ namespace SharpAnimator
             // equal delegate removes the subscription.
             if (m_FilterGraph == null)
             {
-                System.Windows.Forms.Control foo = sender as System.Windows.Forms.Control;
-                if (foo != null)
+                System.Windows.Forms.Control control = sender as System.Windows.Forms.Control;
+                if (control != null)
                 {
-                    foo.SizeChanged -= new System.EventHandler(this.hWin_SizeChanged);
+                    control.SizeChanged -= new System.EventHandler(this.hWin_SizeChanged);
                 }
                 return;
             }
@@ -906,7 +903,7 @@ namespace SharpAnimator
             {
                 // Rebuilds only when the choice changes. "None" with no compressor counts as
                 // unchanged. A name that matches no device clears the compressor.
-                if (((_compressor == null  && value != "None") ||
+                if (((_compressor == null  && value != ApplicationSettings.NOCOMPRESSION) ||
                     (_compressor != null && _compressor.Name != value)))
                 {
                     SetupCompression(value);
@@ -923,36 +920,36 @@ namespace SharpAnimator
                 Guid category = FilterCategory.VideoCompressorCategory;
 
                 // List all the filters in this category
-                DsDevice[] ActiveFilters = DsDevice.GetDevicesOfCat(category);
+                DsDevice[] compressors = DsDevice.GetDevicesOfCat(category);
 
                 _compressor = null;
-                foreach (DsDevice temp in ActiveFilters)
+                foreach (DsDevice device in compressors)
                 {
-                    if (temp.Name == name)
+                    if (device.Name == name)
                     {
-                        _compressor = temp;
+                        _compressor = device;
                         break;
                     }
                 }
 
-                IPin oldOutPin = null;
-                IPin oldInPin = null;
-                IPin intoAvidest = DsFindPin.ByDirection((IBaseFilter)fw, PinDirection.Input, 0);
+                IPin compressorPinOut = null;
+                IPin compressorPinIn = null;
+                IPin fileWriterPinIn = DsFindPin.ByDirection((IBaseFilter)fw, PinDirection.Input, 0);
 
                 // Removes the existing chain from the tee's Capture pin up to the file writer,
                 // including any compressor and the mux, before rewiring it.
-                DisconectAllFromTo(_renderPin, intoAvidest);
+                DisconnectAllFromTo(_renderPin, fileWriterPinIn);
 
-                IBaseFilter nComp;
+                IBaseFilter compressor;
                 
                 // With no matching device, the capture pin connects straight to the mux and the
                 // video is written uncompressed.
                 if (_compressor != null)
                 {
-                    nComp = SetupCompressor();
+                    compressor = SetupCompressor();
 
-                    oldOutPin = DsFindPin.ByDirection(nComp, PinDirection.Output, 0);
-                    oldInPin = DsFindPin.ByDirection(nComp, PinDirection.Input, 0);
+                    compressorPinOut = DsFindPin.ByDirection(compressor, PinDirection.Output, 0);
+                    compressorPinIn = DsFindPin.ByDirection(compressor, PinDirection.Input, 0);
                 }
 
                 IPin avidestPinIn;
@@ -965,18 +962,13 @@ namespace SharpAnimator
                 
                 if (_compressor != null)
                 {
-                    hr = this.m_FilterGraph.Connect(_renderPin, oldInPin);
+                    hr = this.m_FilterGraph.Connect(_renderPin, compressorPinIn);
                     DsError.ThrowExceptionForHR(hr);
 
-                    IPin pin1;
-                    IPin pin2;
-                    pin1 = oldOutPin;
-                    pin2 = avidestPinIn;
-
-                    hr = this.m_FilterGraph.Connect(pin1, pin2);
+                    hr = this.m_FilterGraph.Connect(compressorPinOut, avidestPinIn);
                     DsError.ThrowExceptionForHR(hr);
 
-                    hr = this.m_FilterGraph.Connect(avidestPinOut, intoAvidest);
+                    hr = this.m_FilterGraph.Connect(avidestPinOut, fileWriterPinIn);
                     DsError.ThrowExceptionForHR(hr);
                 }
                 else
@@ -984,7 +976,7 @@ namespace SharpAnimator
                     hr = this.m_FilterGraph.Connect(_renderPin, avidestPinIn);
                     DsError.ThrowExceptionForHR(hr);
 
-                    hr = this.m_FilterGraph.Connect(avidestPinOut, intoAvidest);
+                    hr = this.m_FilterGraph.Connect(avidestPinOut, fileWriterPinIn);
                     DsError.ThrowExceptionForHR(hr);
                 }
                
@@ -1002,7 +994,7 @@ namespace SharpAnimator
         /// Follows the first output pin of each downstream filter, disconnecting each link, until
         /// it reaches to. If the chain ends before that, only to is disconnected.
         /// </summary>
-        private void DisconectAllFromTo(IPin from, IPin to)
+        private void DisconnectAllFromTo(IPin from, IPin to)
         {
             //detach the preconnected from objects
             IPin currentPin;
@@ -1027,7 +1019,7 @@ namespace SharpAnimator
                 currentPin.QueryPinInfo(out pi);
 
                 currentPin = DsFindPin.ByDirection(pi.filter, PinDirection.Output, 0);
-                this.DisconectAllFromTo(currentPin, to);
+                this.DisconnectAllFromTo(currentPin, to);
             }
             else
             {
