@@ -75,7 +75,7 @@ namespace SharpAnimator
             project.ChromaParameters = new ChromaKeyConfig();
             project.ChromaParameters.BgFullPath = dir;
             project.SaveProject();
-            ApplicationSettings.Instance.AddMRU(dir + Path.DirectorySeparatorChar + project.Name + ProjectSettings.EXTENSTENSION);
+            ApplicationSettings.Instance.AddMRU(dir + Path.DirectorySeparatorChar + project.Name + ProjectSettings.EXTENSION);
             SetProject(project);
             return true;
         }

@@ -24,7 +24,7 @@ namespace SharpAnimator
         private int _frameHeight = 480;
         private List<FrameProperties> _frames = new List<FrameProperties>();
 
-        public const String EXTENSTENSION =".axl";
+        public const String EXTENSION =".axl";
         public event DataChanged DataChangedEvent;
         private ChromaKeyConfig _parameters;
         private bool _useChromaKey;
@@ -293,7 +293,7 @@ namespace SharpAnimator
 
         }
 
-        internal void PesistImages()
+        internal void PersistImages()
         {
             foreach (FrameProperties fp in _frames)
             {
@@ -424,13 +424,13 @@ namespace SharpAnimator
         }
 
         /// <summary>
-        /// fp is the target index after removal: moving 0 to 2 in A,B,C,D gives B,C,A,D.
+        /// newIndex is the target index after removal: moving 0 to 2 in A,B,C,D gives B,C,A,D.
         /// </summary>
-        internal void MoveImage(int currentSel, int fp)
+        internal void MoveImage(int currentSel, int newIndex)
         {
-              FrameProperties fps = ListFrames[currentSel];
+              FrameProperties fp = ListFrames[currentSel];
               ListFrames.RemoveAt(currentSel);
-              ListFrames.Insert(fp, fps);
+              ListFrames.Insert(newIndex, fp);
 
               NotifyOfDataChanged();
 
@@ -454,7 +454,7 @@ namespace SharpAnimator
         {
             XmlSerializer xs = new XmlSerializer(typeof(ProjectSettings));
 
-            using (Stream s = new FileStream(_loadedFrom + Path.DirectorySeparatorChar + Name + EXTENSTENSION, FileMode.Create))
+            using (Stream s = new FileStream(_loadedFrom + Path.DirectorySeparatorChar + Name + EXTENSION, FileMode.Create))
             {
                 xs.Serialize(s, this);
             }
@@ -519,12 +519,12 @@ namespace SharpAnimator
 
         internal void Copy(List<int> selections)
         {
-            List<Bitmap> copys = new List<Bitmap>();
+            List<Bitmap> copies = new List<Bitmap>();
             foreach (int i in selections)
             {
-                copys.Add(ListFrames[i].CloneImage());
+                copies.Add(ListFrames[i].CloneImage());
             }
-            Clipboard.SetData("SharpAnimator.FrameProperties", copys);
+            Clipboard.SetData("SharpAnimator.FrameProperties", copies);
         }
 
         /// <summary>
@@ -560,14 +560,14 @@ namespace SharpAnimator
         /// index, sized by the selection count, is reversed. Selections 5,4,3 reverse frames 3 to
         /// 5. No auto-save follows.
         /// </summary>
-        internal void Flip(List<int> _currentSelections)
+        internal void Flip(List<int> selections)
         {
-            if (_currentSelections.Count < 2)
+            if (selections.Count < 2)
                 return;
 
-            int start = _currentSelections[0] > _currentSelections[_currentSelections.Count - 1] ? _currentSelections[_currentSelections.Count - 1] : _currentSelections[0];
+            int start = selections[0] > selections[selections.Count - 1] ? selections[selections.Count - 1] : selections[0];
 
-            _frames.Reverse(start, _currentSelections.Count);
+            _frames.Reverse(start, selections.Count);
             
             NotifyOfDataChanged();
         }

@@ -143,7 +143,7 @@ namespace SharpAnimator.Tests
         {
             var ps = Project();
             ps.SaveProject();
-            var loaded = ProjectSettings.LoadMe(Path.Combine(ps.ProjectDirector, ps.Name + ProjectSettings.EXTENSTENSION));
+            var loaded = ProjectSettings.LoadMe(Path.Combine(ps.ProjectDirector, ps.Name + ProjectSettings.EXTENSION));
             var frames = loaded.LoadImages();
             Assert.Equal(3, frames.Count);
             Assert.All(frames, f => Assert.Equal(160, f.Bitmap.Width));
