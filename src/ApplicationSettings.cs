@@ -89,9 +89,7 @@ namespace SharpAnimator {
                         readerSettings.XmlResolver = null;
                         using (XmlReader reader = XmlReader.Create(fs, readerSettings)) {
                             XmlSerializer xs = new XmlSerializer(typeof(ApplicationSettings));
-                            ApplicationSettings s = xs.Deserialize(reader) as ApplicationSettings;
-
-                            return s;
+                            return xs.Deserialize(reader) as ApplicationSettings;
                         }
                     }
                 }
@@ -126,25 +124,25 @@ namespace SharpAnimator {
         /// Moves an existing entry to the end, so the most recently used path is last. A path that
         /// isn't already in the list is ignored.
         /// </summary>
-        internal void MoveMRU(string p) {
-            if (_mrus.Contains(p)) {
-                _mrus.Remove(p);
-                AddMRU(p);
+        internal void MoveMRU(string path) {
+            if (_mrus.Contains(path)) {
+                _mrus.Remove(path);
+                AddMRU(path);
             }
         }
 
         /// <summary>
         /// Duplicates are never added, so each path appears at most once.
         /// </summary>
-        internal void AddMRU(string p) {
-            if (!_mrus.Contains(p)) {
-                _mrus.Add(p);
+        internal void AddMRU(string path) {
+            if (!_mrus.Contains(path)) {
+                _mrus.Add(path);
             }
         }
 
-        internal void RemoveMRU(string p) {
-            if (_mrus.Contains(p))
-                _mrus.Remove(p);
+        internal void RemoveMRU(string path) {
+            if (_mrus.Contains(path))
+                _mrus.Remove(path);
         }
 
         public string Editor {

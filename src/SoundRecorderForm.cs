@@ -155,7 +155,7 @@ namespace SharpAnimator {
         }
 
         protected override void WndProc(ref Message m) {
-            if (m.Msg == (int)WM_GRAPHNOTIFY) {
+            if (m.Msg == WM_GRAPHNOTIFY) {
                 // LParam becomes the key and WParam the value.
                 soundRecorderUserControl1.Sample = new KeyValuePair<int, int>(m.LParam.ToInt32(), m.WParam.ToInt32());
                 logger.Debug("m.WParam " + m.WParam + " " + m.LParam);
