@@ -243,12 +243,12 @@ namespace SharpAnimator
             Bitmap b;
             using (Bitmap frame = new Bitmap(m_videoWidth, m_videoHeight, m_stride, m_bitc == 24 ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : System.Drawing.Imaging.PixelFormat.Format32bppRgb, newBuffer))
             {
+                // DIB frames are stored bottom-up. This flip is a vertical flip that puts the first
+                // row on top.
+                frame.RotateFlip(RotateFlipType.Rotate180FlipX); // no idea why this is need - if you call frame.save you get the wrong way up image
                 b = new Bitmap(frame);
             }
             Marshal.FreeCoTaskMem(newBuffer);
-            // DIB frames are stored bottom-up. This flip is a vertical flip that puts the first
-            // row on top.
-            b.RotateFlip(RotateFlipType.Rotate180FlipX); // no idea why this is need - if you call b.save you get the wrong way up image
             _bitmaps.Add(b);
 
             Marshal.ReleaseComObject(pSample);

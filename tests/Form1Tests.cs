@@ -168,7 +168,7 @@ namespace SharpAnimator.Tests
                     {
                         for (int x = 0; x < 5; x++)
                         {
-                            Color c = x == f && y == 1 ? Color.White : colours[f];
+                            Color c = x == f && y == 0 ? Color.White : colours[f];
                             w.Write(new[] { c.B, c.G, c.R });
                         }
                         w.Write((byte)0);
@@ -329,8 +329,8 @@ namespace SharpAnimator.Tests
             {
                 Bitmap b = (Bitmap)project.ListFrames[1 + f].Bitmap;
                 Assert.Equal(new[] { Color.Lime, Color.Blue }[f].ToArgb(), b.GetPixel(4, 2).ToArgb());
-                Assert.Equal(Color.White.ToArgb(), b.GetPixel(f, 1).ToArgb());
-                Assert.NotEqual(Color.White.ToArgb(), b.GetPixel(1 - f, 1).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), b.GetPixel(f, 0).ToArgb());
+                Assert.NotEqual(Color.White.ToArgb(), b.GetPixel(1 - f, 0).ToArgb());
             }
         }
 
